@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class ChallengeLobbySoundManager : Singleton<ChallengeLobbySoundManager>
+{
+    private void Start()
+    {
+        AudioSetting();
+    }
+
+    private void AudioSetting()
+    {
+        PlayBGM();
+    }
+
+    public void PlayBGM()
+    {
+        if(Singleton<SoundManager>.Instance != null)
+        {
+            Singleton<SoundManager>.Instance.BGMPlay(false, true);
+        }
+    }
+}
