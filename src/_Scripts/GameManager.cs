@@ -1340,7 +1340,7 @@ public class GameManager : Singleton<GameManager>
         }
 
         Singleton<SoundManager>.Instance.FeverPlay();
-        _gameBlockManager.FloorChange();
+        _gameBlockManager.FloorChange(Block.NONE);
 
         feverMode = true;
 

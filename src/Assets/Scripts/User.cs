@@ -486,6 +486,13 @@ public class User : Singleton<User> {
                 ObscuredPrefs.SetInt("SuddenDeathScore", 0);
             }
 
+            if (ObscuredPrefs.HasKey("DoubleStepScore"))
+                _userDoubleStepScore = ObscuredPrefs.GetInt("DoubleStepScore");
+            if (ObscuredPrefs.HasKey("OffBeatScore"))
+                _userOffBeatScore = ObscuredPrefs.GetInt("OffBeatScore");
+            if (ObscuredPrefs.HasKey("DontStopScore"))
+                _userDontStopScore = ObscuredPrefs.GetInt("DontStopScore");
+
             if (ObscuredPrefs.HasKey("RemoveAD"))
             {
                 _removeAD = ObscuredPrefs.GetBool("RemoveAD");

@@ -9,7 +9,7 @@ public enum OS
 
 public enum Market
 {
-    ONESTORE, APPSTORE
+    ONESTORE, APPSTORE, GOOGLEPLAY
 }
 
 public enum CountryCode

@@ -287,10 +287,10 @@ public class MyItemManager : Singleton<MyItemManager>
                 else if (itemIndex == 6)
                 {
                     ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
-                    ObscuredFloat libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
+                    ObscuredInt libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
 
                     ObscuredFloat itemNextSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level + 1];
-                    ObscuredFloat libraNextDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level + 1];
+                    ObscuredInt libraNextDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level + 1];
 
                     upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, libraDestroyCountLevel);
                     upgradeItemNextLevelExplainText.text = string.Format(_text, itemNextSpawnRate, libraNextDestroyCountLevel);

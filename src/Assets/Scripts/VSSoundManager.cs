@@ -1,0 +1,58 @@
+using UnityEngine;
+
+public class VSSoundManager : Singleton<VSSoundManager>
+{
+    public AudioClip touch;
+    public AudioClip banTouch;
+    public AudioClip correct;
+    public AudioClip incorrect;
+    public AudioClip shield;
+
+    public void PlayBGM()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.BGMPlay(true, true);
+        }
+    }
+
+    public void PlayTouch()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.PlayOneShotFX(touch, 1f, 0f);
+        }
+    }
+
+    public void PlayBanTouch()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.PlayOneShotFX(banTouch, 1f, 0f);
+        }
+    }
+
+    public void PlayCorrect()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.PlayOneShotFX(correct, 1f, 0f);
+        }
+    }
+
+    public void PlayIncorrect()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.PlayOneShotFX(incorrect, 1f, 0f);
+        }
+    }
+
+    public void PlayShield()
+    {
+        if (SoundManager.Instance != null)
+        {
+            SoundManager.Instance.PlayOneShotFX(shield, 1f, 0f);
+        }
+    }
+}

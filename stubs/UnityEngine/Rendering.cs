@@ -1,0 +1,58 @@
+// Stand-in for Unity's rendering components and assets: Renderer, MeshRenderer, Material, Shader, Sprite, Font, ParticleSystem, Animator, CanvasGroup (state only, nothing is drawn).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        Material mat;
+        public bool enabled { get; set; } = true;
+        public Material material { get { return mat ?? (mat = new Material()); } set { mat = value; } }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        public Material() { }
+        public void SetColor(string name, Color value) { colors[name] = value; }
+        public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
+    }
+
+    public sealed class Shader : Object
+    {
+        public static void WarmupAllShaders() { }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Sprite() { }
+    }
+
+    public sealed class Font : Object
+    {
+        public Font() { }
+    }
+
+    public sealed class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, int> integers = new Dictionary<string, int>();
+        public void SetInteger(string name, int value) { integers[name] = value; }
+        public int GetInteger(string name) { return integers.TryGetValue(name, out int v) ? v : 0; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        float a = 1f;
+        public float alpha { get { return a; } set { a = Mathf.Clamp01(value); } }
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
