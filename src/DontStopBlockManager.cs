@@ -1030,7 +1030,7 @@ public class DontStopBlockManager : Singleton<DontStopBlockManager> {
 							InBlock(sBlock);
 						}
 					}
-					else if (selectedBlockLists[1].type.Equals(Block.Y) || selectedBlockLists[1].type.Equals(Block.R) || selectedBlockLists[1].type.Equals(Block.G))
+					else if (selectedBlockLists[3].type.Equals(Block.Y) || selectedBlockLists[3].type.Equals(Block.R) || selectedBlockLists[3].type.Equals(Block.G))
 					{
 						InCorrect();
 						CancelPick();

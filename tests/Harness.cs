@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
@@ -44,10 +45,10 @@ public sealed class Game : IDisposable
         return condition();
     }
 
-    /// <summary>Boot, splash and the intro: waits in the lobby until the user is logged in.</summary>
+    /// <summary>Boot, splash and the intro: waits in the lobby until the user is logged in and the fade is over.</summary>
     public Game ToIntro()
     {
-        Assert.True(WaitFor(() => Scene == "02_Lobby" && Find<User>() != null && Find<User>().login, 15f), "not logged in at the lobby intro");
+        Assert.True(WaitFor(() => Scene == "02_Lobby" && Find<User>().login && !Find<ScreenFade>().fade, 15f), "not logged in at the lobby intro");
         return this;
     }
 
@@ -55,6 +56,23 @@ public sealed class Game : IDisposable
     public Game ToMenu()
     {
         ToIntro().Do("tap 360 640", "wait 2");
+        return this;
+    }
+
+    /// <summary>beforeBoot for a returning player: past the tutorial (Aries at level 1), with a nickname unless null.</summary>
+    public static Action Returning(string nickname = "ABC")
+    {
+        return () =>
+        {
+            ObscuredPrefs.SetString("ItemLevel", "01:00:00:00:00:00:00:00:00:00:00:00");
+            if (nickname != null) ObscuredPrefs.SetString("Nickname", nickname);
+        };
+    }
+
+    /// <summary>Loads a scene of the table at once (as SceneManager.LoadScene outside a frame).</summary>
+    public Game Load(string scene)
+    {
+        Engine.LoadScene(scene);
         return this;
     }
 

@@ -852,7 +852,7 @@ public class DoubleStepBlockManager : Singleton<DoubleStepBlockManager>
                     }
                 }
                 // 4번째 블럭이 지뢰블럭이거나 기존블럭과 연결되지 않는경우
-                else if (selectedBlockLists[1].type.Equals(Block.Y) || selectedBlockLists[1].type.Equals(Block.R) || selectedBlockLists[1].type.Equals(Block.G))
+                else if (selectedBlockLists[3].type.Equals(Block.Y) || selectedBlockLists[3].type.Equals(Block.R) || selectedBlockLists[3].type.Equals(Block.G))
                 {
                     InCorrect();
                     CancelPick();

@@ -225,7 +225,7 @@ public class NoMercyBlockManager : Singleton<NoMercyBlockManager> {
         int index = Random.Range(0, restBlockLists.Count);
         BlockComponents tempBlock = restBlockLists[index];
         restBlockLists.Remove(tempBlock);
-        ObscuredString[] values = _manager.StringParser(tempBlock.name);
+        ObscuredString[] values = _manager.StringParser(tempBlock.name, ':');
         float tempRate = Random.Range(0f, 100f);
         bool itemSpawned = false;
         if (_itemManager.selectedItems.Count > 0) {
@@ -664,7 +664,7 @@ public class NoMercyBlockManager : Singleton<NoMercyBlockManager> {
                             CancelPick();
                             InBlock(sBlock);
                         }
-                    } else if (selectedBlockLists[1].type.Equals(Block.Y) || selectedBlockLists[1].type.Equals(Block.R) || selectedBlockLists[1].type.Equals(Block.G)) {
+                    } else if (selectedBlockLists[3].type.Equals(Block.Y) || selectedBlockLists[3].type.Equals(Block.R) || selectedBlockLists[3].type.Equals(Block.G)) {
                         InCorrect();
                         CancelPick();
                         InBlock(sBlock);

@@ -491,7 +491,7 @@ public class User : Singleton<User> {
             if (ObscuredPrefs.HasKey("OffBeatScore"))
                 _userOffBeatScore = ObscuredPrefs.GetInt("OffBeatScore");
             if (ObscuredPrefs.HasKey("DontStopScore"))
-                _userDontStopScore = ObscuredPrefs.GetInt("DontStopScore");
+                _userDontStopScore = 0;
 
             if (ObscuredPrefs.HasKey("RemoveAD"))
             {

@@ -682,7 +682,7 @@ public class StoreManager : Singleton<StoreManager>
     }
     public void AdsComplete()
     {
-        Singleton<ServerInterface_Secure>.Instance.ChangeCoin(500, 0);
+        _user.AddUserCoin(500);
 
         PurchaseComplete();
     }

@@ -178,7 +178,7 @@ public class MyItemManager : Singleton<MyItemManager>
         }
         else
         {
-            if (_user.GetStageProgress(index - 1) == 1.0f)
+            if (index == 0 || _user.GetStageProgress(index - 1) == 1.0f)
             {
                 itemButton[index].enabled = true;
             }
@@ -330,7 +330,7 @@ public class MyItemManager : Singleton<MyItemManager>
                 string _text = StringManager.Instance.stringList["ItemLevelExplain" + (itemIndex + 1)][(int)AppInfomation.Instance.countryIndex];
 
                 if (itemIndex == 0 || itemIndex == 3 ||
-                    itemIndex == 6 || itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
+                    itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
                 {
                     ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
 
@@ -366,6 +366,14 @@ public class MyItemManager : Singleton<MyItemManager>
                     ObscuredFloat virgoFeverTimePlusLevel = ItemManager.Instance.virgoFeverTimePlusLevel[_selectItem.level];
 
                     upgradeItemLevelExplainText.text = string.Format(_text, virgoFeverTimePlusLevel);
+                    upgradeItemNextLevelExplainText.text = string.Empty;
+                }
+                else if (itemIndex == 6)
+                {
+                    ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
+                    ObscuredInt libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
+
+                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, libraDestroyCountLevel);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 10)
@@ -398,7 +406,7 @@ public class MyItemManager : Singleton<MyItemManager>
                 string _text = StringManager.Instance.stringList["ItemLevelExplain" + (itemIndex + 1)][(int)AppInfomation.Instance.countryIndex];
 
                 if (itemIndex == 0 || itemIndex == 3 ||
-                    itemIndex == 6 || itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
+                    itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
                 {
                     ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
 
@@ -434,6 +442,14 @@ public class MyItemManager : Singleton<MyItemManager>
                     ObscuredFloat virgoFeverTimePlusLevel = ItemManager.Instance.virgoFeverTimePlusLevel[_selectItem.level];
 
                     upgradeItemLevelExplainText.text = string.Format(_text, virgoFeverTimePlusLevel);
+                    upgradeItemNextLevelExplainText.text = string.Empty;
+                }
+                else if (itemIndex == 6)
+                {
+                    ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
+                    ObscuredInt libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
+
+                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, libraDestroyCountLevel);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 10)

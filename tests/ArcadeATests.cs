@@ -1,0 +1,224 @@
+// The arcade (issue 8, part A): the arcade select, the six mode lobbies, and NoMercy, SuddenDeath and DoubleStep
+// played from their lobby to their result.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ArcadeATests
+{
+    static readonly string[] Modes = { "Challenge", "NoMercy", "SuddenDeath", "DoubleStep", "OffBeat", "DontStop" };
+
+    /// <summary>A returning player with a nickname, three stages open (items 0..2 at level 1) and some coins, at the arcade select.</summary>
+    static Game AtArcadeSelect(int coins = 0, Action saved = null)
+    {
+        Game g = new Game(beforeBoot: () =>
+        {
+            Game.Returning()();
+            ObscuredPrefs.SetString("ItemLevel", "01:01:01:00:00:00:00:00:00:00:00:00");
+            ObscuredPrefs.SetInt("MaxStage", 3);
+            ObscuredPrefs.SetInt("Coin", coins);
+            saved?.Invoke();
+        });
+        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 1");
+        Assert.Equal("05_ArcadeSelect", g.Scene);
+        return g;
+    }
+
+    /// <summary>From the arcade select into the mode's lobby, then (after the clicks) through "Loading" into the mode.</summary>
+    static void Start(Game g, string mode, params string[] lobbyClicks)
+    {
+        g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1");
+        g.Do(lobbyClicks.Select(c => "click " + mode + "LobbyManager." + c).ToArray());
+        g.Do("click " + mode + "LobbyManager.GoToStage", "wait 1.2");
+        Assert.Equal("Stage" + mode, g.Scene);
+    }
+
+    /// <summary>The tap on a risen block of that colour that the camera shows at its centre (null if none).</summary>
+    static string TapOn(string tag)
+    {
+        Camera cam = Camera.main;
+        foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
+        {
+            if (!c.enabled || (tag != null && c.tag != tag) || c.tag == "ready") continue;
+            Vector3 p = cam.WorldToScreenPoint(c.transform.position);
+            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100f) && hit.collider == c)
+                return string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", p.x, p.y);
+        }
+        return null;
+    }
+
+    /// <summary>A pair of beat notes is about to meet (or has just met).</summary>
+    static bool OnBeat(Image[] notes)
+    {
+        for (int i = 0; i < 8; i += 2)
+            if (Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition) < 150f) return true;
+        return false;
+    }
+
+    /// <summary>Taps a block of that colour (any colour if null) as soon as there is one and the beat is as wanted.</summary>
+    static void Tap(Game g, string tag, Func<bool> when = null)
+    {
+        Assert.True(g.WaitFor(() => TapOn(tag) != null && (when == null || when()), 20f), "no block " + tag + " to tap");
+        g.Do(TapOn(tag));
+    }
+
+    static int[] ServerScores(Game g)
+    {
+        string line = File.ReadAllLines(Path.Combine(g.DataFolder, "Server.txt")).Single();
+        return line.Split('\t').Single(f => f.StartsWith("Scores=")).Substring(7).Split(':').Select(int.Parse).ToArray();
+    }
+
+    [Fact]
+    public void ArcadeSelectCyclesTheOpenSongsAndOpensEachModeLobby()
+    {
+        using Game g = AtArcadeSelect();
+        Text info = g.Find<ArcadeSelectManager>().bgmInfoText;
+        Assert.Equal("Challenge - 115 BPM", info.text);
+        int[] next = new int[5];
+        for (int i = 0; i < next.Length; i++) next[i] = g.Do("click ArcadeSelectSoundManager.NextBGM").Find<SoundManager>().selectedBGM;
+        Assert.Equal(new[] { 0, 1, 2, 3, 13 }, next);                       // 0 tutorial, 1..3 the open stages, 13 challenge
+        g.Do("click ArcadeSelectSoundManager.PrevBGM");
+        Assert.Equal(3, ObscuredPrefs.GetInt("SelectBGM"));
+        Assert.Equal("Gemini - 128 BPM", info.text);
+        foreach (string mode in Modes)
+        {
+            g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1");
+            Assert.Equal("06_" + mode + "Lobby", g.Scene);
+            g.Do("click " + mode + "LobbyManager.GoToArcadeSelect", "wait 1");
+            Assert.Equal("05_ArcadeSelect", g.Scene);
+        }
+        Assert.Equal("Gemini - 128 BPM", g.Find<ArcadeSelectManager>().bgmInfoText.text);  // the choice is kept
+        g.Do("click ArcadeSelectManager.GoToLobby", "wait 1");
+        Assert.Equal("02_Lobby", g.Scene);
+    }
+
+    [Fact]
+    public void ModeLobbySelectsItemsAndBoostsAndPaysForThemWhenTheModeStarts()
+    {
+        using Game g = AtArcadeSelect(coins: 2500);
+        g.Do("click ArcadeSelectManager.GoToDoubleStepLobby", "wait 1");
+        string lobby = "click DoubleStepLobbyManager.";
+        g.Do(lobby + "SelectItem 0", lobby + "SelectItem 5", lobby + "SelectItem 2", lobby + "SelectItem 0");
+        Assert.Equal("2:-1:-1", ObscuredPrefs.GetString("SelectedItem"));    // item 5 is locked; item 0 off again
+        g.Do(lobby + "SelectDisposable 0", lobby + "SelectDisposable 2", lobby + "SelectDisposable 1");
+        Text coin = g.Find<DoubleStepLobbyManager>().userCoinText;
+        Assert.Equal("X500", coin.text);                                    // a third boost is more than 2500 coins
+        g.Do(lobby + "SelectDisposable 2");
+        Assert.Equal("X1500", coin.text);
+        Assert.Equal(2500, (int)g.Find<User>().GetUserCoin());               // nothing paid yet
+        g.Do(lobby + "GoToStage", "wait 1.2");
+        Assert.Equal("StageDoubleStep", g.Scene);
+        Assert.Equal(1500, ObscuredPrefs.GetInt("Coin"));
+        DoubleStepManager m = g.Find<DoubleStepManager>();
+        Assert.Equal(150f, m.hpGage.maxValue);                               // HP x1.5
+        Assert.Equal(0, (int)m.feverShieldCount);
+        Assert.False(m.hpPotion.interactable);
+        Assert.Equal(2, ItemManager.Instance.selectedItems.Single().itemIndex);
+
+        foreach (string mode in Modes)                                      // each lobby starts its own mode
+        {
+            g.Load("06_" + mode + "Lobby").Do("wait 1", "click " + mode + "LobbyManager.GoToStage", "wait 0.6");
+            Assert.Equal("Loading", g.Scene);
+            Assert.Equal("Stage" + mode, Manager.Instance.loadingSceneName);
+        }
+        g.Load("06_NoMercyLobby").Do("wait 1", "click NoMercyLobbyManager.GoToMyItem", "wait 1");
+        Assert.Equal("09_MyItem", g.Scene);
+    }
+
+    [Fact]
+    public void NoMercyEndsOnTheFirstMissOnceTheShieldsAreUsed()
+    {
+        using Game g = AtArcadeSelect(coins: 1000);
+        Start(g, "NoMercy", "SelectDisposable 1");
+        NoMercyManager m = g.Find<NoMercyManager>();
+        Assert.Equal(3, (int)m.feverShieldCount);
+        Tap(g, "Y", () => OnBeat(m.movingNote));
+        int score = m.score;
+        Assert.True(score > 0);
+        for (int shields = 2; shields >= 0; shields--)
+        {
+            Tap(g, null, () => !OnBeat(m.movingNote));                   // a miss takes a shield
+            Assert.Equal(shields, (int)m.feverShieldCount);
+            Assert.False(m.musicEnd);
+        }
+        Tap(g, null, () => !OnBeat(m.movingNote));
+        Assert.True(m.musicEnd);
+        Assert.True(g.Printed("ad shown"));
+        g.Do("wait 3.5");
+        Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
+        Assert.Equal(score, ObscuredPrefs.GetInt("NoMercyScore"));
+        Assert.Equal(score, ObscuredPrefs.GetInt("TotalScore"));
+        Assert.Equal(score, ServerScores(g)[2]);
+
+        g.Do("click NoMercyManager.ViewAds");
+        Assert.True(m.resultAD.activeSelf);
+        Assert.True(ObscuredPrefs.GetInt("Coin") > m.rewardCoin);
+        g.Do("click NoMercyManager.Retry", "wait 1.2");
+        Assert.Equal("06_NoMercyLobby", g.Scene);
+    }
+
+    [Fact]
+    public void SuddenDeathSpawnsTwoBlocksABeatAndEndsWhenTheBoardIsFull()
+    {
+        using Game g = AtArcadeSelect(saved: () => ObscuredPrefs.SetInt("NoMercyScore", 500));
+        Start(g, "SuddenDeath");
+        SuddenDeathManager m = g.Find<SuddenDeathManager>();
+        SuddenDeathBlockManager b = g.Find<SuddenDeathBlockManager>();
+        Assert.True(g.WaitFor(() => b.restBlockLists.Count < 125, 10f));
+        int rest = b.restBlockLists.Count;
+        g.Do("wait " + (m.beat * 4f).ToString(CultureInfo.InvariantCulture));
+        Assert.Equal(8, rest - b.restBlockLists.Count);
+
+        g.Do("click SuddenDeathManager.Pause", "wait 0.5");
+        Assert.Equal(0f, Time.timeScale);
+        rest = b.restBlockLists.Count;
+        g.Do("wait 2", "click SuddenDeathManager.Pause");
+        Assert.Equal(rest, b.restBlockLists.Count);
+        Assert.Equal(1f, Time.timeScale);
+
+        Tap(g, "Y");                                                        // off the beat is fine here
+        int score = m.score;
+        Assert.True(score > 0);
+        Assert.True(g.WaitFor(() => m.musicEnd, 40f));
+        Assert.Equal(125, b.workBlockLists.Count);
+        Assert.Equal(100f, m.hpGage.value, 0);                              // HP never drained
+        g.Do("wait 3.5");
+        Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
+        Assert.Equal(score, ObscuredPrefs.GetInt("SuddenDeathScore"));
+        Assert.Equal(500 + score, ObscuredPrefs.GetInt("TotalScore"));
+        Assert.Equal(score, ServerScores(g)[3]);
+        g.Do("click SuddenDeathManager.Home", "wait 1.2");
+        Assert.Equal("05_ArcadeSelect", g.Scene);
+    }
+
+    [Fact]
+    public void DoubleStepSpawnsThreeBlocksEveryTwoBeatsAndDrainsFifteenHpASecond()
+    {
+        using Game g = AtArcadeSelect();
+        Start(g, "DoubleStep");
+        DoubleStepManager m = g.Find<DoubleStepManager>();
+        DoubleStepBlockManager b = g.Find<DoubleStepBlockManager>();
+        Assert.True(g.WaitFor(() => b.restBlockLists.Count < 125, 10f));
+        int rest = b.restBlockLists.Count;
+        float hp = m.hpGage.value;
+        g.Do("wait " + (m.beat * 4f).ToString(CultureInfo.InvariantCulture));
+        Assert.Equal(6, rest - b.restBlockLists.Count);
+        Assert.Equal(hp - 15f * m.beat * 4f, m.hpGage.value, 0);
+
+        Tap(g, "Y", () => OnBeat(m.movingNote));
+        int score = m.score;
+        Assert.True(score > 0);
+        Assert.True(g.WaitFor(() => m.musicEnd, 10f));
+        g.Do("wait 3.5");
+        Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
+        Assert.Equal(score, ObscuredPrefs.GetInt("DoubleStepScore"));
+        Assert.Equal(score, ServerScores(g)[4]);
+        g.Do("click DoubleStepManager.MyItem", "wait 1.2");
+        Assert.Equal("09_MyItem", g.Scene);
+    }
+}
