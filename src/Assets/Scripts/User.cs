@@ -491,7 +491,7 @@ public class User : Singleton<User> {
             if (ObscuredPrefs.HasKey("OffBeatScore"))
                 _userOffBeatScore = ObscuredPrefs.GetInt("OffBeatScore");
             if (ObscuredPrefs.HasKey("DontStopScore"))
-                _userDontStopScore = 0;
+                _userDontStopScore = ObscuredPrefs.GetInt("DontStopScore");
 
             if (ObscuredPrefs.HasKey("RemoveAD"))
             {
