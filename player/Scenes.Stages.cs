@@ -2,7 +2,6 @@
 using System;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -33,13 +32,13 @@ public static partial class Scenes
         for (int i = 0; i < 12; i++)
         {
             GameObject stage = Child(stages, "Stage" + (i + 1), typeof(Image), typeof(Button));
-            Label(stage, "name", ((ZODIAC)i).ToString());
+            Localized(stage, "name", ((ZODIAC)i).ToString());
             images[i] = stage.GetComponent<Image>();
         }
         select.stageImage = images;
         Field(select, "totalProgressRateBar");
         select.totalProgressRateBar.maxValue = 12f;
-        Localized(select.title.gameObject, "title", "Stage");
+        Localized(FieldObject(select, "title"), "titleText", "Stage");
     }
 
     [Scene("04_StageLobby")]
@@ -59,7 +58,6 @@ public static partial class Scenes
         CanvasGroup help = (CanvasGroup)Field(lobby, "stageEnterHelp");
         help.alpha = 0f;
         help.gameObject.SetActive(false);
-        Localized(lobby.gameObject, "StartButton", "Start");
     }
 
     [Scene("Stage01"), Scene("Stage02"), Scene("Stage03"), Scene("Stage04"), Scene("Stage05"), Scene("Stage06"),
@@ -84,12 +82,7 @@ public static partial class Scenes
             hp.value = 100f;
         }
         game.movingNote = Notes(go);
-        game.blockImage = new Image[4];
-        game.banImage = new Image[4];
-        game.warning = new Image[2];
-        game.feverShield = new Image[3];
-        game.selectItem = new Image[3];
-        Set(game, "warningSprite", new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() });
+        game._feverBackground = FeverBackground(go);
         foreach (Image w in FieldArray<Image>(game, "warning")) Transparent(w);
         foreach (Image b in FieldArray<Image>(game, "banImage")) b.gameObject.SetActive(false);
         foreach (Image b in FieldArray<Image>(game, "blockImage")) b.gameObject.SetActive(false);
@@ -117,13 +110,7 @@ public static partial class Scenes
         TutorialManager tutorial = go.GetComponent<TutorialManager>();
         GameSounds(go.GetComponent<TutorialSoundManager>());
         tutorial.movingNote = Notes(go);
-        tutorial.notePoint = new Image[2];
-        tutorial.blockImage = new Image[4];
-        tutorial.banImage = new Image[4];
-        tutorial.warning = new Image[2];
-        tutorial.floorParicle = new ParticleSystem[5];
-        tutorial._feverBackground = new Transform[2];
-        Set(tutorial, "warningSprite", new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() });
+        tutorial._feverBackground = FeverBackground(go);
         foreach (Image w in FieldArray<Image>(tutorial, "warning")) Transparent(w);
         foreach (Image b in FieldArray<Image>(tutorial, "banImage")) b.gameObject.SetActive(false);
         Transparent((Text)Field(tutorial, "tutorialTextUI"));
@@ -154,6 +141,20 @@ public static partial class Scenes
             notes[i] = note.GetComponent<Image>();
         }
         return notes;
+    }
+
+    /// <summary>The two fever backgrounds (images at y 0 and -1280 that scroll in fever), hidden until fever.</summary>
+    static Transform[] FeverBackground(GameObject parent)
+    {
+        Transform[] backgrounds = new Transform[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject b = Inactive(Child(parent, "_feverBackground" + i, typeof(Image)));
+            b.transform.localPosition = new Vector3(0f, -1280f * i, 0f);
+            Transparent(b.GetComponent<Image>());
+            backgrounds[i] = b.transform;
+        }
+        return backgrounds;
     }
 
     /// <summary>A popup: a CanvasGroup, hidden (alpha 0, not blocking); returns its object.</summary>

@@ -8,9 +8,10 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    /// <summary>The boards stand on the camera's screen-up diagonal, +-VSBoardOffset on x and z from the point the camera
+    /// <summary>The boards stand on the camera's screen-up diagonal, -+VSBoardOffset on x and z from the point the camera
     /// looks at; VSBlockManager lays each 4 x 4 x 4 board around its blockSet (x and z -1.5..1.5, y 0..3), and the camera
-    /// (orthographic size 8: 80 pixels a unit) shows board 0 about y 45..595 and board 1 about y 685..1235.</summary>
+    /// (orthographic size 8: 80 pixels a unit) shows the block centres of board 0 at about x 190..530, y 150..450 and those
+    /// of board 1 at about x 190..530, y 790..1170: a tap below the middle is player 1's, above it player 2's.</summary>
     public const float VSBoardOffset = 3.75f;
 
     [Scene("07_VSLobby")]
@@ -72,16 +73,18 @@ public static partial class Scenes
         blocks.blockSet[0].position = new Vector3(-VSBoardOffset, 0f, -VSBoardOffset);
         blocks.blockSet[1].position = new Vector3(VSBoardOffset, 0f, VSBoardOffset);
 
-        // the shared beat notes in the middle of the screen, between the boards
+        // the shared beat notes in the middle of the screen, between the boards (as in the other beat modes, a pair
+        // slides from x = -360 and 360 to 0 in two beats)
         GameObject canvas = Obj("Canvas");
         vs.movingNote = new Image[8];
         for (int i = 0; i < 8; i++)
         {
             GameObject note = Inactive(Child(canvas, "movingNote" + i, typeof(Image)));
-            note.transform.localPosition = new Vector3(i % 2 == 0 ? -300f : 300f, 0f, 0f);
+            note.transform.localPosition = new Vector3(i % 2 == 0 ? -360f : 360f, 0f, 0f);
             vs.movingNote[i] = note.GetComponent<Image>();
         }
         vs.appearBlock = new[] { Block.Y, Block.R, Block.G, Block.B };
+        // as in OffBeat: no ban for the first 10 s, then a colour every 10 s (after a 3 s warning), for both players at once
         vs.banOrder = new[] { Block.NONE, Block.Y, Block.R, Block.G, Block.B };
 
         // each player's HP bars and gauges (arrays by user; the fields suffixed 1 and 2 are player 1's and player 2's)
@@ -112,7 +115,6 @@ public static partial class Scenes
         foreach (string perPlayer in new[] { "hpGageImage", "_fever", "_feverGaugeTransform", "_feverSizeRed", "_feverSizeYellow", "_combo",
             "_comboSizeRed", "_comboSizeYellow", "_missSizeRed", "_missSizeWhite", "scorePlusRateText", "coinPlusRateText", "hpUp", "hpPotion" })
             Set(vs, perPlayer, Array.CreateInstance(vs.GetType().GetField(perPlayer).FieldType.GetElementType(), 2));
-        Set(vs, "warningSprite", new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() });
 
         GameObject pause = Popup(vs, "pausePopup");
         Under(pause, vs, "pausePanel");

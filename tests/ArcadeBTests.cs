@@ -1,22 +1,43 @@
+// The arcade modes on the beat notes (issue 8, part B; issue 3): OffBeat, DontStop and Challenge, each played from
+// its lobby to its result with the player's commands.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 public class ArcadeBTests
 {
-    readonly ITestOutputHelper o;
-    public ArcadeBTests(ITestOutputHelper o) { this.o = o; }
+    // A returning player with a best in another mode (so the total is seen recomputed); the blocks' colours follow a seed.
+    static Game NewGame()
+    {
+        return new Game(beforeBoot: () =>
+        {
+            Game.Returning()();
+            ObscuredPrefs.SetInt("NoMercyScore", 100);
+            UnityEngine.Random.InitState(7);
+        });
+    }
 
+    // From the lobby menu through the arcade select and the mode's lobby into the mode's stage.
+    static T ToMode<T>(Game g, string mode) where T : Component
+    {
+        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 2", "click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 2",
+            "click " + mode + "LobbyManager.GoToStage");
+        Assert.True(g.WaitFor(() => g.Scene == "Stage" + mode, 5), "no Stage" + mode);
+        return g.Find<T>();
+    }
+
+    // "tap X Y" on a landed block of this colour (any colour if null) that the ray from its screen point reaches first.
     static string TapOn(string tag)
     {
         Camera cam = Camera.main;
         foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
         {
-            if (!c.enabled || c.tag != tag) continue;
+            if (!c.enabled || c.tag == "ready" || (tag != null && c.tag != tag)) continue;
             Vector3 p = cam.WorldToScreenPoint(c.transform.position);
             if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100) && hit.collider == c)
                 return string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", p.x, p.y);
@@ -24,6 +45,7 @@ public class ArcadeBTests
         return null;
     }
 
+    // A pair of beat notes is close: a tap now is on the beat.
     static bool OnBeat(Image[] notes)
     {
         for (int i = 0; i < 8; i += 2)
@@ -31,54 +53,120 @@ public class ArcadeBTests
         return false;
     }
 
-    [Fact]
-    public void ExploreDS()
+    // Waits for a block to tap on (or off) the beat and taps it; returns the score text after the tap.
+    static string TapBlock(Game g, Image[] notes, Text scoreText, string tag, bool onBeat)
     {
-        using (var g = new Game(beforeBoot: Game.Returning()))
+        Assert.True(g.WaitFor(() => TapOn(tag) != null && OnBeat(notes) == onBeat, 12f), "no block to tap");
+        g.Do(TapOn(tag));
+        return scoreText.text;
+    }
+
+    // Waits until HP has run out and the result has counted up the coins (3: one yellow block); checks what it saved.
+    static void Result(Game g, string key, int board, int score, Func<string> text)
+    {
+        Assert.True(g.WaitFor(() => text() == "COIN 3", 40f), "no result");
+        g.Do("wait 0.5");
+        Assert.Equal(3, ObscuredPrefs.GetInt("Coin"));
+        Assert.Equal(score, ObscuredPrefs.GetInt(key));
+        Assert.Equal(100 + score, ObscuredPrefs.GetInt("TotalScore"));
+        string scores = File.ReadAllText(Path.Combine(g.DataFolder, "Server.txt")).Split('\t').First(f => f.StartsWith("Scores="));
+        Assert.Equal(score, int.Parse(scores.Substring(7).Split(':')[board]));
+    }
+
+    [Fact]
+    public void OffBeat_TapsCountOnTheBeat_RunEndsWithoutHp_ResultSavesBest()
+    {
+        using (Game g = NewGame())
         {
-            g.ToMenu();
-            UnityEngine.Random.InitState(1);
-            g.Find<SoundManager>().selectedBGM = 13;
-            g.Find<Manager>().loadingSceneName = "StageDontStop";
-            g.Load("Loading");
-            Assert.True(g.WaitFor(() => g.Scene == "StageDontStop", 3));
-            var m = g.Find<DontStopManager>();
-            g.Do("wait 10");
-            float beat = m.beat;
-            float h0 = m.hpGage.value;
-            for (int i = 0; i < 8; i++) g.Do("tap 20 20", "wait " + (beat - 2f / 60).ToString(CultureInfo.InvariantCulture));
-            float h1 = m.hpGage.value;
-            g.Do("wait " + (beat * 8).ToString(CultureInfo.InvariantCulture));
-            float h2 = m.hpGage.value;
-            o.WriteLine($"{h0} {h1} {h2} {beat}");
-            g.Do("wait 12", "texts", "prefs");
-            foreach (var l in g.Lines) o.WriteLine(l);
+            OffBeatManager m = ToMode<OffBeatManager>(g, "OffBeat");
+            Assert.Equal("SCORE:0", TapBlock(g, m.movingNote, m.scoreText, null, false));
+            Assert.Equal("MISS", m._missSizeRed.text);
+
+            g.Do("click OffBeatManager.Pause", "wait 0.5");
+            float hp = m.hpGage.value;
+            g.Do("wait 2");
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(hp, m.hpGage.value);
+            g.Do("click OffBeatManager.Pause");
+            Assert.Equal(1f, Time.timeScale);
+
+            Assert.Equal("SCORE:10", TapBlock(g, m.movingNote, m.scoreText, "Y", true));
+            Result(g, "OffBeatScore", 5, 10, () => m.resultCoinText.text);
+
+            g.Do("click OffBeatManager.ViewAds");
+            Assert.True(ObscuredPrefs.GetInt("Coin") > 3);
+            g.Do("click OffBeatManager.Home", "wait 2");
+            Assert.Equal("05_ArcadeSelect", g.Scene);
         }
     }
 
     [Fact]
-    public void Explore()
+    public void DontStop_ABeatWithoutATapCostsHp_ResultSavesBest()
     {
-        using (var g = new Game(beforeBoot: Game.Returning()))
+        using (Game g = NewGame())
         {
-            g.ToMenu();
-            UnityEngine.Random.InitState(1);
-            g.Find<SoundManager>().selectedBGM = 13;
-            g.Find<Manager>().loadingSceneName = "StageOffBeat";
-            g.Load("Loading");
-            Assert.True(g.WaitFor(() => g.Scene == "StageOffBeat", 3));
-            var m = g.Find<OffBeatManager>();
-            float t0 = Time.time;
-            Assert.True(g.WaitFor(() => m != null && TapOn("B") != null && !OnBeat(m.movingNote), 20));
-            o.WriteLine("off " + (Time.time - t0) + " " + TapOn("B"));
-            g.Do(TapOn("B"), "texts");
-            Assert.True(g.WaitFor(() => TapOn("Y") != null && OnBeat(m.movingNote), 20));
-            o.WriteLine("on " + (Time.time - t0) + " " + TapOn("Y"));
-            g.Do(TapOn("Y"), "texts");
-            o.WriteLine("hp " + m.hpGage.value);
-            g.Do("wait 12", "texts", "prefs");
-            foreach (var l in g.Lines) o.WriteLine(l);
-            o.WriteLine(System.IO.File.ReadAllText(System.IO.Path.Combine(g.DataFolder, "Server.txt")));
+            DontStopManager m = ToMode<DontStopManager>(g, "DontStop");
+            string beat = (m.beat - 2f / 60).ToString(CultureInfo.InvariantCulture);
+
+            // a tap each beat, in the middle of the beat window: on a yellow block when one is there, else on empty space
+            Assert.True(g.WaitFor(() => OnBeat(m.movingNote)));
+            g.Do("wait 0.2");
+            for (int i = 0; i < 40 && m.score == 0; i++) g.Do(TapOn("Y") ?? "tap 20 20", "wait " + beat);
+            Assert.Equal("SCORE:10", m.scoreText.text);
+            float hp = m.hpGage.value;
+            for (int i = 0; i < 2; i++) g.Do("tap 20 20", "wait " + beat);
+            Assert.InRange(hp - m.hpGage.value, 9f, 12f);
+
+            // no tap for two beats: 5 more each beat
+            hp = m.hpGage.value;
+            g.Do("wait " + (m.beat * 2).ToString(CultureInfo.InvariantCulture));
+            Assert.InRange(hp - m.hpGage.value, 19f, 22f);
+            Assert.Equal("INCORRECT", m._missSizeRed.text);
+
+            g.Do("click DontStopManager.MyItem");
+            Assert.Equal("StageDontStop", g.Scene);
+            Result(g, "DontStopScore", 6, 10, () => m.resultCoinText.text);
+            g.Do("click DontStopManager.MyItem", "wait 1.5");
+            Assert.True(g.Printed("scene 09_MyItem"));
+        }
+    }
+
+    [Fact]
+    public void Challenge_TapsCountOnTheBeat_RunEndsWithoutHp_ResultSavesBest()
+    {
+        using (Game g = NewGame())
+        {
+            ChallengeManager m = ToMode<ChallengeManager>(g, "Challenge");
+            Assert.Equal("SCORE:0", TapBlock(g, m.movingNote, m.scoreText, null, false));
+            Assert.Equal("MISS", m._missSizeRed.text);
+            Assert.Equal("SCORE:10", TapBlock(g, m.movingNote, m.scoreText, "Y", true));
+            Result(g, "ChallengeScore", 1, 10, () => m.resultCoinText.text);
+            g.Do("click ChallengeManager.Retry", "wait 1.5");
+            Assert.Equal("06_ChallengeLobby", g.Scene);
+        }
+    }
+
+    // DontStopBlockManager.cs:1033: in a chain that holds an item, a wrong fourth colour is punished (HP -10, INCORRECT)
+    // and starts a new chain, as in the stages.
+    [Fact]
+    public void DontStop_WrongFourthColourAfterAnItemIsIncorrect()
+    {
+        using (Game g = NewGame())
+        {
+            DontStopManager m = ToMode<DontStopManager>(g, "DontStop");
+            DontStopBlockManager b = g.Find<DontStopBlockManager>();
+            Assert.True(g.WaitFor(() => b.workBlockLists.Count >= 4 && OnBeat(m.movingNote), 12f));
+            Block[] chain = { Block.ITEM_ARIES, Block.B, Block.B, Block.R };
+            BlockComponents[] blocks = b.workBlockLists.Take(4).ToArray();
+            float hp = m.hpGage.value;
+            for (int i = 0; i < chain.Length; i++)
+            {
+                blocks[i].type = chain[i];
+                Engine.Call(b, "InBlock", blocks[i].blockTransform.gameObject);
+            }
+            Assert.Equal(10f, hp - m.hpGage.value, 3);
+            Assert.Equal("INCORRECT", m._missSizeRed.text);
+            Assert.Equal(new[] { Block.R }, b.selectedBlockLists.Select(x => x.type));
         }
     }
 }

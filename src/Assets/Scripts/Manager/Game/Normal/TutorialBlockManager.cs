@@ -1188,7 +1188,7 @@ public class TutorialBlockManager : Singleton<TutorialBlockManager>
                         }
                     }
                     // 이전색과 같은 색일 경우
-                    else if (selectedBlockLists[1].type.Equals(Block.Y) || selectedBlockLists[1].type.Equals(Block.R) || selectedBlockLists[1].type.Equals(Block.G))
+                    else if (selectedBlockLists[3].type.Equals(Block.Y) || selectedBlockLists[3].type.Equals(Block.R) || selectedBlockLists[3].type.Equals(Block.G))
                     {
                         InCorrect(15);
                         CancelPick();
