@@ -330,11 +330,11 @@ public class MyItemManager : Singleton<MyItemManager>
                 string _text = StringManager.Instance.stringList["ItemLevelExplain" + (itemIndex + 1)][(int)AppInfomation.Instance.countryIndex];
 
                 if (itemIndex == 0 || itemIndex == 3 ||
-                    itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
+                    itemIndex == 6 || itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
                 {
                     ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
 
-                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate);
+                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, ItemManager.Instance.libraDestroyCountLevel[_selectItem.level]);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 1)
@@ -366,14 +366,6 @@ public class MyItemManager : Singleton<MyItemManager>
                     ObscuredFloat virgoFeverTimePlusLevel = ItemManager.Instance.virgoFeverTimePlusLevel[_selectItem.level];
 
                     upgradeItemLevelExplainText.text = string.Format(_text, virgoFeverTimePlusLevel);
-                    upgradeItemNextLevelExplainText.text = string.Empty;
-                }
-                else if (itemIndex == 6)
-                {
-                    ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
-                    ObscuredInt libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
-
-                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, libraDestroyCountLevel);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 10)
@@ -406,11 +398,11 @@ public class MyItemManager : Singleton<MyItemManager>
                 string _text = StringManager.Instance.stringList["ItemLevelExplain" + (itemIndex + 1)][(int)AppInfomation.Instance.countryIndex];
 
                 if (itemIndex == 0 || itemIndex == 3 ||
-                    itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
+                    itemIndex == 6 || itemIndex == 7 || itemIndex == 8 || itemIndex == 9)
                 {
                     ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
 
-                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate);
+                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, ItemManager.Instance.libraDestroyCountLevel[_selectItem.level]);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 1)
@@ -442,14 +434,6 @@ public class MyItemManager : Singleton<MyItemManager>
                     ObscuredFloat virgoFeverTimePlusLevel = ItemManager.Instance.virgoFeverTimePlusLevel[_selectItem.level];
 
                     upgradeItemLevelExplainText.text = string.Format(_text, virgoFeverTimePlusLevel);
-                    upgradeItemNextLevelExplainText.text = string.Empty;
-                }
-                else if (itemIndex == 6)
-                {
-                    ObscuredFloat itemSpawnRate = ItemManager.Instance.itemSpawnRates[_selectItem.itemIndex][_selectItem.level];
-                    ObscuredInt libraDestroyCountLevel = ItemManager.Instance.libraDestroyCountLevel[_selectItem.level];
-
-                    upgradeItemLevelExplainText.text = string.Format(_text, itemSpawnRate, libraDestroyCountLevel);
                     upgradeItemNextLevelExplainText.text = string.Empty;
                 }
                 else if (itemIndex == 10)
