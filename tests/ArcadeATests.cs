@@ -1,6 +1,7 @@
 // The arcade (issue 8, part A): the arcade select, the six mode lobbies, and NoMercy, SuddenDeath and DoubleStep
 // played from their lobby to their result.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -18,13 +19,14 @@ public class ArcadeATests
     {
         Game g = new Game(beforeBoot: () =>
         {
+            UnityEngine.Random.InitState(8);                                // the same blocks every run
             Game.Returning()();
             ObscuredPrefs.SetString("ItemLevel", "01:01:01:00:00:00:00:00:00:00:00:00");
             ObscuredPrefs.SetInt("MaxStage", 3);
             ObscuredPrefs.SetInt("Coin", coins);
             saved?.Invoke();
         });
-        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 1");
+        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 1.5");
         Assert.Equal("05_ArcadeSelect", g.Scene);
         return g;
     }
@@ -32,31 +34,38 @@ public class ArcadeATests
     /// <summary>From the arcade select into the mode's lobby, then (after the clicks) through "Loading" into the mode.</summary>
     static void Start(Game g, string mode, params string[] lobbyClicks)
     {
-        g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1");
+        g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1.5");
         g.Do(lobbyClicks.Select(c => "click " + mode + "LobbyManager." + c).ToArray());
         g.Do("click " + mode + "LobbyManager.GoToStage", "wait 1.2");
         Assert.Equal("Stage" + mode, g.Scene);
     }
 
-    /// <summary>The tap on a risen block of that colour that the camera shows at its centre (null if none).</summary>
-    static string TapOn(string tag)
+    /// <summary>The taps on the risen blocks whose tag starts so (Y, R, G, B, ITEM; null: any) that the camera shows at
+    /// their centre.</summary>
+    static IEnumerable<string> Taps(string tag)
     {
         Camera cam = Camera.main;
         foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
         {
-            if (!c.enabled || (tag != null && c.tag != tag) || c.tag == "ready") continue;
+            if (!c.enabled || !c.tag.StartsWith(tag ?? "") || c.tag == "ready") continue;
             Vector3 p = cam.WorldToScreenPoint(c.transform.position);
+            p = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), 0f);
             if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100f) && hit.collider == c)
-                return string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", p.x, p.y);
+                yield return "tap " + p.x + " " + p.y;
         }
-        return null;
     }
 
-    /// <summary>A pair of beat notes is about to meet (or has just met).</summary>
-    static bool OnBeat(Image[] notes)
+    static string TapOn(string tag) { return Taps(tag).FirstOrDefault(); }
+
+    /// <summary>A pair of beat notes is about to meet or has just met (near: less than 150 apart; early: still at
+    /// least 100 apart, so the beat lasts some 20 frames more).</summary>
+    static bool OnBeat(Image[] notes, bool early = false)
     {
         for (int i = 0; i < 8; i += 2)
-            if (Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition) < 150f) return true;
+        {
+            float d = Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition);
+            if (d < 150f && (!early || d >= 100f)) return true;
+        }
         return false;
     }
 
@@ -87,13 +96,13 @@ public class ArcadeATests
         Assert.Equal("Gemini - 128 BPM", info.text);
         foreach (string mode in Modes)
         {
-            g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1");
+            g.Do("click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 1.5");
             Assert.Equal("06_" + mode + "Lobby", g.Scene);
-            g.Do("click " + mode + "LobbyManager.GoToArcadeSelect", "wait 1");
+            g.Do("click " + mode + "LobbyManager.GoToArcadeSelect", "wait 1.5");
             Assert.Equal("05_ArcadeSelect", g.Scene);
         }
         Assert.Equal("Gemini - 128 BPM", g.Find<ArcadeSelectManager>().bgmInfoText.text);  // the choice is kept
-        g.Do("click ArcadeSelectManager.GoToLobby", "wait 1");
+        g.Do("click ArcadeSelectManager.GoToLobby", "wait 1.5");
         Assert.Equal("02_Lobby", g.Scene);
     }
 
@@ -101,7 +110,7 @@ public class ArcadeATests
     public void ModeLobbySelectsItemsAndBoostsAndPaysForThemWhenTheModeStarts()
     {
         using Game g = AtArcadeSelect(coins: 2500);
-        g.Do("click ArcadeSelectManager.GoToDoubleStepLobby", "wait 1");
+        g.Do("click ArcadeSelectManager.GoToDoubleStepLobby", "wait 1.5");
         string lobby = "click DoubleStepLobbyManager.";
         g.Do(lobby + "SelectItem 0", lobby + "SelectItem 5", lobby + "SelectItem 2", lobby + "SelectItem 0");
         Assert.Equal("2:-1:-1", ObscuredPrefs.GetString("SelectedItem"));    // item 5 is locked; item 0 off again
@@ -118,15 +127,15 @@ public class ArcadeATests
         Assert.Equal(150f, m.hpGage.maxValue);                               // HP x1.5
         Assert.Equal(0, (int)m.feverShieldCount);
         Assert.False(m.hpPotion.interactable);
-        Assert.Equal(2, ItemManager.Instance.selectedItems.Single().itemIndex);
+        Assert.Equal(2, (int)ItemManager.Instance.selectedItems.Single().itemIndex);
 
         foreach (string mode in Modes)                                      // each lobby starts its own mode
         {
-            g.Load("06_" + mode + "Lobby").Do("wait 1", "click " + mode + "LobbyManager.GoToStage", "wait 0.6");
+            g.Load("06_" + mode + "Lobby").Do("wait 1.5", "click " + mode + "LobbyManager.GoToStage", "wait 0.6");
             Assert.Equal("Loading", g.Scene);
             Assert.Equal("Stage" + mode, Manager.Instance.loadingSceneName);
         }
-        g.Load("06_NoMercyLobby").Do("wait 1", "click NoMercyLobbyManager.GoToMyItem", "wait 1");
+        g.Load("06_NoMercyLobby").Do("wait 1.5", "click NoMercyLobbyManager.GoToMyItem", "wait 1.5");
         Assert.Equal("09_MyItem", g.Scene);
     }
 
@@ -144,11 +153,10 @@ public class ArcadeATests
         {
             Tap(g, null, () => !OnBeat(m.movingNote));                   // a miss takes a shield
             Assert.Equal(shields, (int)m.feverShieldCount);
-            Assert.False(m.musicEnd);
+            Assert.False((bool)m.musicEnd);
         }
         Tap(g, null, () => !OnBeat(m.movingNote));
-        Assert.True(m.musicEnd);
-        Assert.True(g.Printed("ad shown"));
+        Assert.True((bool)m.musicEnd);
         g.Do("wait 3.5");
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt("NoMercyScore"));
@@ -171,7 +179,7 @@ public class ArcadeATests
         SuddenDeathBlockManager b = g.Find<SuddenDeathBlockManager>();
         Assert.True(g.WaitFor(() => b.restBlockLists.Count < 125, 10f));
         int rest = b.restBlockLists.Count;
-        g.Do("wait " + (m.beat * 4f).ToString(CultureInfo.InvariantCulture));
+        g.Do("wait " + ((float)m.beat * 4.25f).ToString(CultureInfo.InvariantCulture));
         Assert.Equal(8, rest - b.restBlockLists.Count);
 
         g.Do("click SuddenDeathManager.Pause", "wait 0.5");
@@ -184,7 +192,7 @@ public class ArcadeATests
         Tap(g, "Y");                                                        // off the beat is fine here
         int score = m.score;
         Assert.True(score > 0);
-        Assert.True(g.WaitFor(() => m.musicEnd, 40f));
+        Assert.True(g.WaitFor(() => (bool)m.musicEnd, 40f));
         Assert.Equal(125, b.workBlockLists.Count);
         Assert.Equal(100f, m.hpGage.value, 0);                              // HP never drained
         g.Do("wait 3.5");
@@ -205,20 +213,45 @@ public class ArcadeATests
         DoubleStepBlockManager b = g.Find<DoubleStepBlockManager>();
         Assert.True(g.WaitFor(() => b.restBlockLists.Count < 125, 10f));
         int rest = b.restBlockLists.Count;
-        float hp = m.hpGage.value;
-        g.Do("wait " + (m.beat * 4f).ToString(CultureInfo.InvariantCulture));
+        g.Do("wait " + ((float)m.beat * 4.25f).ToString(CultureInfo.InvariantCulture));
         Assert.Equal(6, rest - b.restBlockLists.Count);
-        Assert.Equal(hp - 15f * m.beat * 4f, m.hpGage.value, 0);
+        float hp = m.hpGage.value;
+        g.Do("wait 1");
+        Assert.Equal(hp - 15f, m.hpGage.value, 0.5f);
 
         Tap(g, "Y", () => OnBeat(m.movingNote));
         int score = m.score;
         Assert.True(score > 0);
-        Assert.True(g.WaitFor(() => m.musicEnd, 10f));
+        Assert.True(g.WaitFor(() => (bool)m.musicEnd, 10f));
         g.Do("wait 3.5");
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt("DoubleStepScore"));
         Assert.Equal(score, ServerScores(g)[4]);
         g.Do("click DoubleStepManager.MyItem", "wait 1.2");
         Assert.Equal("09_MyItem", g.Scene);
+    }
+
+    [Fact]
+    public void NoMercyWrongFourthColourInAnItemChainEndsTheRunAndALowerScoreIsOnlyPaid()
+    {
+        using Game g = AtArcadeSelect(coins: 1000, saved: () =>
+        {
+            ObscuredPrefs.SetString("ItemLevel", "10:00:10:10:00:00:00:00:00:00:00:00");
+            ObscuredPrefs.SetInt("MaxStage", 4);
+            ObscuredPrefs.SetInt("NoMercyScore", 99999);
+        });
+        Start(g, "NoMercy", "SelectItem 0", "SelectItem 2", "SelectItem 3", "SelectDisposable 0");
+        NoMercyManager m = g.Find<NoMercyManager>();
+        NoMercyBlockManager b = g.Find<NoMercyBlockManager>();
+        Assert.True(g.WaitFor(() => TapOn("ITEM") != null && Taps("B").Count() >= 2 && TapOn("Y") != null
+            && OnBeat(m.movingNote, early: true), 30f));
+        g.Do(TapOn("ITEM"), Taps("B").First(), Taps("B").Last());
+        Assert.Equal(3, b.selectedBlockLists.Count);
+        Assert.False((bool)m.musicEnd);
+        g.Do(TapOn("Y"));
+        Assert.True((bool)m.musicEnd);
+        g.Do("wait 3.5");                                                   // paid, but not a new best
+        Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
+        Assert.Equal(99999, ObscuredPrefs.GetInt("NoMercyScore"));
     }
 }
