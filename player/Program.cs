@@ -149,7 +149,7 @@ public static class Commands
                 Engine.Output(t.gameObject.name + ": " + (t.text ?? "").Replace("\n", "\\n"));
     }
 
-    /// <summary>The saved preferences: the PlayerPrefs file of the data folder ("key=" then i:, f: or s: and the value).</summary>
+    /// <summary>The saved preferences: the PlayerPrefs file of the data folder ("key=" then i: or s: and the value).</summary>
     static void Prefs()
     {
         string file = System.IO.Path.Combine(Engine.DataFolder, "PlayerPrefs.txt");

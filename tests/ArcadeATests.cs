@@ -1,7 +1,6 @@
 // The arcade (issue 8, part A): the arcade select, the six mode lobbies, and NoMercy, SuddenDeath and DoubleStep
 // played from their lobby to their result.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,6 +8,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class ArcadeATests
 {
@@ -17,15 +17,7 @@ public class ArcadeATests
     /// <summary>A returning player with a nickname, three stages open (items 0..2 at level 1) and some coins, at the arcade select.</summary>
     static Game AtArcadeSelect(int coins = 0, Action saved = null)
     {
-        Game g = new Game(beforeBoot: () =>
-        {
-            UnityEngine.Random.InitState(8);                                // the same blocks every run
-            Game.Returning()();
-            ObscuredPrefs.SetString("ItemLevel", "01:01:01:00:00:00:00:00:00:00:00:00");
-            ObscuredPrefs.SetInt("MaxStage", 3);
-            ObscuredPrefs.SetInt("Coin", coins);
-            saved?.Invoke();
-        });
+        Game g = new Game(beforeBoot: Returning(items: "01:01:01:00:00:00:00:00:00:00:00:00", coins: coins, maxStage: 3, seed: 8, more: saved));
         g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 1.5");
         Assert.Equal("05_ArcadeSelect", g.Scene);
         return g;
@@ -38,42 +30,6 @@ public class ArcadeATests
         g.Do(lobbyClicks.Select(c => "click " + mode + "LobbyManager." + c).ToArray());
         g.Do("click " + mode + "LobbyManager.GoToStage", "wait 1.2");
         Assert.Equal("Stage" + mode, g.Scene);
-    }
-
-    /// <summary>The taps on the risen blocks whose tag starts so (Y, R, G, B, ITEM; null: any) that the camera shows at
-    /// their centre.</summary>
-    static IEnumerable<string> Taps(string tag)
-    {
-        Camera cam = Camera.main;
-        foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
-        {
-            if (!c.enabled || !c.tag.StartsWith(tag ?? "") || c.tag == "ready") continue;
-            Vector3 p = cam.WorldToScreenPoint(c.transform.position);
-            p = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), 0f);
-            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100f) && hit.collider == c)
-                yield return "tap " + p.x + " " + p.y;
-        }
-    }
-
-    static string TapOn(string tag) { return Taps(tag).FirstOrDefault(); }
-
-    /// <summary>A pair of beat notes is about to meet or has just met (near: less than 150 apart; early: still at
-    /// least 100 apart, so the beat lasts some 20 frames more).</summary>
-    static bool OnBeat(Image[] notes, bool early = false)
-    {
-        for (int i = 0; i < 8; i += 2)
-        {
-            float d = Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition);
-            if (d < 150f && (!early || d >= 100f)) return true;
-        }
-        return false;
-    }
-
-    /// <summary>Taps a block of that colour (any colour if null) as soon as there is one and the beat is as wanted.</summary>
-    static void Tap(Game g, string tag, Func<bool> when = null)
-    {
-        Assert.True(g.WaitFor(() => TapOn(tag) != null && (when == null || when()), 20f), "no block " + tag + " to tap");
-        g.Do(TapOn(tag));
     }
 
     static int[] ServerScores(Game g)
@@ -146,16 +102,16 @@ public class ArcadeATests
         Start(g, "NoMercy", "SelectDisposable 1");
         NoMercyManager m = g.Find<NoMercyManager>();
         Assert.Equal(3, (int)m.feverShieldCount);
-        Tap(g, "Y", () => OnBeat(m.movingNote));
+        g.Tap("Y", () => OnBeat(m.movingNote));
         int score = m.score;
         Assert.True(score > 0);
         for (int shields = 2; shields >= 0; shields--)
         {
-            Tap(g, null, () => !OnBeat(m.movingNote));                   // a miss takes a shield
+            g.Tap(null, () => !OnBeat(m.movingNote));                    // a miss takes a shield
             Assert.Equal(shields, (int)m.feverShieldCount);
             Assert.False((bool)m.musicEnd);
         }
-        Tap(g, null, () => !OnBeat(m.movingNote));
+        g.Tap(null, () => !OnBeat(m.movingNote));
         Assert.True((bool)m.musicEnd);
         g.Do("wait 3.5");
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
@@ -189,7 +145,7 @@ public class ArcadeATests
         Assert.Equal(rest, b.restBlockLists.Count);
         Assert.Equal(1f, Time.timeScale);
 
-        Tap(g, "Y");                                                        // off the beat is fine here
+        g.Tap("Y");                                                         // off the beat is fine here
         int score = m.score;
         Assert.True(score > 0);
         Assert.True(g.WaitFor(() => (bool)m.musicEnd, 40f));
@@ -219,7 +175,7 @@ public class ArcadeATests
         g.Do("wait 1");
         Assert.Equal(hp - 15f, m.hpGage.value, 0.5f);
 
-        Tap(g, "Y", () => OnBeat(m.movingNote));
+        g.Tap("Y", () => OnBeat(m.movingNote));
         int score = m.score;
         Assert.True(score > 0);
         Assert.True(g.WaitFor(() => (bool)m.musicEnd, 10f));
@@ -244,7 +200,7 @@ public class ArcadeATests
         NoMercyManager m = g.Find<NoMercyManager>();
         NoMercyBlockManager b = g.Find<NoMercyBlockManager>();
         Assert.True(g.WaitFor(() => TapOn("ITEM") != null && Taps("B").Count() >= 2 && TapOn("Y") != null
-            && OnBeat(m.movingNote, early: true), 30f));
+            && OnBeat(m.movingNote, apart: 100f), 30f));                 // still 100 apart: the beat lasts 20 frames more
         g.Do(TapOn("ITEM"), Taps("B").First(), Taps("B").Last());
         Assert.Equal(3, b.selectedBlockLists.Count);
         Assert.False((bool)m.musicEnd);

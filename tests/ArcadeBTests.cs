@@ -6,20 +6,15 @@ using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class ArcadeBTests
 {
     // A returning player with a best in another mode (so the total is seen recomputed); the blocks' colours follow a seed.
     static Game NewGame()
     {
-        return new Game(beforeBoot: () =>
-        {
-            Game.Returning()();
-            ObscuredPrefs.SetInt("NoMercyScore", 100);
-            UnityEngine.Random.InitState(7);
-        });
+        return new Game(beforeBoot: Returning(seed: 7, more: () => ObscuredPrefs.SetInt("NoMercyScore", 100)));
     }
 
     // From the lobby menu through the arcade select and the mode's lobby into the mode's stage.
@@ -29,36 +24,6 @@ public class ArcadeBTests
             "click " + mode + "LobbyManager.GoToStage");
         Assert.True(g.WaitFor(() => g.Scene == "Stage" + mode, 5), "no Stage" + mode);
         return g.Find<T>();
-    }
-
-    // "tap X Y" on a landed block of this colour (any colour if null) that the ray from its screen point reaches first.
-    static string TapOn(string tag)
-    {
-        Camera cam = Camera.main;
-        foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
-        {
-            if (!c.enabled || c.tag == "ready" || (tag != null && c.tag != tag)) continue;
-            Vector3 p = cam.WorldToScreenPoint(c.transform.position);
-            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100) && hit.collider == c)
-                return string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", p.x, p.y);
-        }
-        return null;
-    }
-
-    // A pair of beat notes is close: a tap now is on the beat.
-    static bool OnBeat(Image[] notes)
-    {
-        for (int i = 0; i < 8; i += 2)
-            if (Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition) < 150f) return true;
-        return false;
-    }
-
-    // Waits for a block to tap on (or off) the beat and taps it; returns the score text after the tap.
-    static string TapBlock(Game g, Image[] notes, Text scoreText, string tag, bool onBeat)
-    {
-        Assert.True(g.WaitFor(() => TapOn(tag) != null && OnBeat(notes) == onBeat, 12f), "no block to tap");
-        g.Do(TapOn(tag));
-        return scoreText.text;
     }
 
     // Waits until HP has run out and the result has counted up the coins (3: one yellow block); checks what it saved.
@@ -79,7 +44,8 @@ public class ArcadeBTests
         using (Game g = NewGame())
         {
             OffBeatManager m = ToMode<OffBeatManager>(g, "OffBeat");
-            Assert.Equal("SCORE:0", TapBlock(g, m.movingNote, m.scoreText, null, false));
+            g.Tap(null, () => !OnBeat(m.movingNote), 12f);
+            Assert.Equal("SCORE:0", m.scoreText.text);
             Assert.Equal("MISS", m._missSizeRed.text);
 
             g.Do("click OffBeatManager.Pause", "wait 0.5");
@@ -90,7 +56,8 @@ public class ArcadeBTests
             g.Do("click OffBeatManager.Pause");
             Assert.Equal(1f, Time.timeScale);
 
-            Assert.Equal("SCORE:10", TapBlock(g, m.movingNote, m.scoreText, "Y", true));
+            g.Tap("Y", () => OnBeat(m.movingNote), 12f);
+            Assert.Equal("SCORE:10", m.scoreText.text);
             Result(g, "OffBeatScore", 5, 10, () => m.resultCoinText.text);
 
             g.Do("click OffBeatManager.ViewAds");
@@ -137,9 +104,11 @@ public class ArcadeBTests
         using (Game g = NewGame())
         {
             ChallengeManager m = ToMode<ChallengeManager>(g, "Challenge");
-            Assert.Equal("SCORE:0", TapBlock(g, m.movingNote, m.scoreText, null, false));
+            g.Tap(null, () => !OnBeat(m.movingNote), 12f);
+            Assert.Equal("SCORE:0", m.scoreText.text);
             Assert.Equal("MISS", m._missSizeRed.text);
-            Assert.Equal("SCORE:10", TapBlock(g, m.movingNote, m.scoreText, "Y", true));
+            g.Tap("Y", () => OnBeat(m.movingNote), 12f);
+            Assert.Equal("SCORE:10", m.scoreText.text);
             Result(g, "ChallengeScore", 1, 10, () => m.resultCoinText.text);
             g.Do("click ChallengeManager.Retry", "wait 1.5");
             Assert.Equal("06_ChallengeLobby", g.Scene);

@@ -2,10 +2,12 @@
 // player's own commands, its printed lines captured.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -59,15 +61,62 @@ public sealed class Game : IDisposable
         return this;
     }
 
-    /// <summary>beforeBoot for a returning player: past the tutorial (Aries at level 1), with a nickname unless null.</summary>
-    public static Action Returning(string nickname = "ABC")
+    /// <summary>beforeBoot for a returning player: past the tutorial (Aries at level 1 unless other item levels), with a
+    /// nickname unless null; coins, the highest stage open and the stage progress saved when given; Random seeded when
+    /// given (the same blocks every run); then the more prefs.</summary>
+    public static Action Returning(string nickname = "ABC", string items = null, int? coins = null, int? maxStage = null,
+        string progress = null, int? seed = null, Action more = null)
     {
         return () =>
         {
-            ObscuredPrefs.SetString("ItemLevel", "01:00:00:00:00:00:00:00:00:00:00:00");
+            if (seed != null) UnityEngine.Random.InitState(seed.Value);
+            ObscuredPrefs.SetString("ItemLevel", items ?? "01:00:00:00:00:00:00:00:00:00:00:00");
             if (nickname != null) ObscuredPrefs.SetString("Nickname", nickname);
+            if (coins != null) ObscuredPrefs.SetInt("Coin", coins.Value);
+            if (maxStage != null) ObscuredPrefs.SetInt("MaxStage", maxStage.Value);
+            if (progress != null) ObscuredPrefs.SetString("StageProgress", progress);
+            more?.Invoke();
         };
     }
+
+    /// <summary>The taps ("tap X Y") on the landed blocks whose tag starts so (Y, R, G, B, ITEM_; null: any) that the ray
+    /// from their screen point reaches first; among: the blocks to look at (default: every box collider).</summary>
+    public static IEnumerable<string> Taps(string tag, IEnumerable<BoxCollider> among = null)
+    {
+        Camera cam = Camera.main;
+        foreach (BoxCollider c in among ?? (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
+        {
+            if (!c.enabled || c.tag == "ready" || !c.tag.StartsWith(tag ?? "")) continue;
+            Vector3 p = cam.WorldToScreenPoint(c.transform.position);
+            p = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), 0f);
+            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100f) && hit.collider == c)
+                yield return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+        }
+    }
+
+    /// <summary>The first of Taps, or null.</summary>
+    public static string TapOn(string tag, IEnumerable<BoxCollider> among = null) { return Taps(tag, among).FirstOrDefault(); }
+
+    /// <summary>Taps a block of that colour (any colour if null) as soon as there is one and when holds.</summary>
+    public Game Tap(string tag, Func<bool> when = null, float seconds = 20f)
+    {
+        Assert.True(WaitFor(() => TapOn(tag) != null && (when == null || when()), seconds), "no block " + tag + " to tap");
+        return Do(TapOn(tag));
+    }
+
+    /// <summary>A pair of beat notes is less than closer and at least apart apart (by default: a tap now is on the beat).</summary>
+    public static bool OnBeat(Image[] notes, float closer = 150f, float apart = 0f)
+    {
+        for (int i = 0; i < 8; i += 2)
+        {
+            float d = Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition);
+            if (d >= apart && d < closer) return true;
+        }
+        return false;
+    }
+
+    /// <summary>The blocks a link of each colour takes.</summary>
+    public static readonly Dictionary<string, int> LinkLength = new Dictionary<string, int> { { "Y", 1 }, { "R", 2 }, { "G", 3 }, { "B", 4 } };
 
     /// <summary>Loads a scene of the table at once (as SceneManager.LoadScene outside a frame).</summary>
     public Game Load(string scene)

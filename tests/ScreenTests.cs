@@ -9,16 +9,9 @@ using Xunit;
 public class ScreenTests
 {
     // a returning player's saved data: coins, item levels, the highest stage open (the stages before it cleared)
-    static Action Returning(int coin, string itemLevel = "01:00:00:00:00:00:00:00:00:00:00:00", int maxStage = 1, string nickname = "ABC")
+    static Action Returning(int coin, string itemLevel = null, int maxStage = 1, string nickname = "ABC")
     {
-        return () =>
-        {
-            Game.Returning(nickname)();
-            ObscuredPrefs.SetString("StageProgress", string.Join(":", new string[12].Select((_, i) => i < maxStage - 1 ? "1.00" : "0.00")));
-            ObscuredPrefs.SetInt("Coin", coin);
-            ObscuredPrefs.SetString("ItemLevel", itemLevel);
-            ObscuredPrefs.SetInt("MaxStage", maxStage);
-        };
+        return Game.Returning(nickname, itemLevel, coin, maxStage, string.Join(":", new string[12].Select((_, i) => i < maxStage - 1 ? "1.00" : "0.00")));
     }
 
     [Fact]

@@ -1,28 +1,20 @@
 // The zodiac stages and the tutorial (issue 6): stage select, stage lobby, "Stage01".."Stage12" and "Tutorial",
 // played with the player's commands (taps found as the `objects` command finds blocks).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class StageTests
 {
     /// <summary>A returning player past the tutorial (same blocks every run), with these saved prefs.</summary>
-    static Game Returning(int coins = 0, int maxStage = 1, string progress = null, bool crt = true, string items = null)
+    static Game NewGame(int coins = 0, int maxStage = 1, string progress = null, bool crt = true, string items = null)
     {
-        return new Game(beforeBoot: () =>
-        {
-            UnityEngine.Random.InitState(6);
-            Game.Returning()();
-            if (items != null) ObscuredPrefs.SetString("ItemLevel", items);
-            ObscuredPrefs.SetInt("Coin", coins);
-            ObscuredPrefs.SetInt("MaxStage", maxStage);
-            if (progress != null) ObscuredPrefs.SetString("StageProgress", progress);
-            ObscuredPrefs.SetBool("CRTEffect", crt);
-        });
+        return new Game(beforeBoot: Returning(items: items, coins: coins, maxStage: maxStage, progress: progress, seed: 6,
+            more: () => ObscuredPrefs.SetBool("CRTEffect", crt)));
     }
 
     /// <summary>Lobby menu, stage select, the stage lobby of stage n.</summary>
@@ -42,40 +34,12 @@ public class StageTests
         return g.Find<GameManager>();
     }
 
-    /// <summary>The taps on the risen blocks whose tag starts so (Y, R, G, B, ITEM_; null: any) that the camera shows.</summary>
-    static List<string> Taps(string tag)
-    {
-        List<string> taps = new List<string>();
-        Camera cam = Camera.main;
-        foreach (BoxCollider c in (BoxCollider[])UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider)))
-        {
-            if (!c.enabled || c.tag == "ready" || (tag != null && !c.tag.StartsWith(tag))) continue;
-            Vector3 p = cam.WorldToScreenPoint(c.transform.position);
-            p = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), 0f);
-            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100f) && hit.collider == c)
-                taps.Add("tap " + p.x + " " + p.y);
-        }
-        return taps;
-    }
-
-    /// <summary>A pair of beat notes is about to meet (by default closer than 100, not met yet: the beat lasts 20 frames
-    /// more; the game takes a tap while a pair is closer than 150).</summary>
-    static bool OnBeat(Image[] notes, float closer = 100f, float apart = 0.01f)
-    {
-        for (int i = 0; i < 8; i += 2)
-        {
-            float d = Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition);
-            if (d >= apart && d < closer) return true;
-        }
-        return false;
-    }
-
-    static readonly Dictionary<string, int> LinkLength = new Dictionary<string, int> { { "Y", 1 }, { "R", 2 }, { "G", 3 }, { "B", 4 } };
-
-    /// <summary>Links the blocks of this colour on the beat (once there are enough); false if none came in 10 s.</summary>
+    /// <summary>Links the blocks of this colour on the beat (once there are enough) while a pair of beat notes is about to
+    /// meet (closer than 100, not met yet: the beat lasts 20 frames more; the game takes a tap while a pair is closer than
+    /// 150); false if none came in 10 s.</summary>
     static bool Link(Game g, Image[] notes, string colour)
     {
-        if (!g.WaitFor(() => Taps(colour).Count >= LinkLength[colour] && OnBeat(notes), 10f)) return false;
+        if (!g.WaitFor(() => Taps(colour).Count() >= LinkLength[colour] && OnBeat(notes, 100f, 0.01f), 10f)) return false;
         g.Do(Taps(colour).Take(LinkLength[colour]).ToArray());
         return true;
     }
@@ -93,9 +57,9 @@ public class StageTests
         string last = null;
         for (float end = Time.time + seconds; Time.time < end && !done();)
         {
-            if (!g.WaitFor(() => OnBeat(notes) || done(), 1f) || done()) continue;
-            if (Taps("ITEM_").Count > 0 && Taps("R").Count > 0 && !Fever()) { g.Do(Taps("R")[0], Taps("ITEM_")[0]); continue; }
-            string colour = LinkLength.Keys.OrderBy(c => c == last).ThenByDescending(c => LinkLength[c]).FirstOrDefault(c => Taps(c).Count >= LinkLength[c]);
+            if (!g.WaitFor(() => OnBeat(notes, 100f, 0.01f) || done(), 1f) || done()) continue;
+            if (TapOn("ITEM_") != null && TapOn("R") != null && !Fever()) { g.Do(TapOn("R"), TapOn("ITEM_")); continue; }
+            string colour = LinkLength.Keys.OrderBy(c => c == last).ThenByDescending(c => LinkLength[c]).FirstOrDefault(c => Taps(c).Count() >= LinkLength[c]);
             if (colour == null) { g.Do("wait 0.25"); continue; }
             g.Do(Taps(colour).Take(LinkLength[colour]).ToArray());
             last = colour;
@@ -110,7 +74,7 @@ public class StageTests
         g.ToIntro().Do("tap 360 640");
         Assert.True(g.WaitFor(() => g.Scene == "Tutorial", 5f));
         TutorialManager t = g.Find<TutorialManager>();
-        Assert.True(g.WaitFor(() => Taps(null).Count == 1, 15f));               // the first step: one yellow block
+        Assert.True(g.WaitFor(() => Taps(null).Count() == 1, 15f));               // the first step: one yellow block
         Assert.Single(Taps("Y"));
         Play(g, t.movingNote, () => (bool)t.feverMode, 120f);                   // the steps, up to fever
         Play(g, t.movingNote, () => (bool)t.gameOver, 60f);
@@ -125,7 +89,7 @@ public class StageTests
     [Fact]
     public void StageSelectLocksTheStagesAfterTheFirstNotClearedAndOpensTheChosenStageLobby()
     {
-        using Game g = Returning(maxStage: 2, progress: "1.00:0.40:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00");
+        using Game g = NewGame(maxStage: 2, progress: "1.00:0.40:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00");
         g.ToMenu().Do("click LobbyManager.GoToStageSelect", "wait 1.5");
         StageSelectManager s = g.Find<StageSelectManager>();
         bool[] open = s.stageImage.Select(i => i.GetComponent<Button>().enabled).ToArray();
@@ -143,7 +107,7 @@ public class StageTests
     [Fact]
     public void StageLobbyPicksItemsBuysBoostsChangesStageByDragAndPaysWhenTheStageStarts()
     {
-        using Game g = Returning(coins: 2500, maxStage: 3, items: "01:00:01:00:00:00:00:00:00:00:00:00");
+        using Game g = NewGame(coins: 2500, maxStage: 3, items: "01:00:01:00:00:00:00:00:00:00:00:00");
         ToStageLobby(g, 1).Do("drag 600 640 100 640", "wait 1.5");          // a drag left: the next stage
         StageLobbyManager l = g.Find<StageLobbyManager>();
         Assert.Equal("Taurus", l.stageTitle.text);
@@ -169,7 +133,7 @@ public class StageTests
     [Fact]
     public void PlayingAStageLinksColoursScoresCostsHpForAWrongColourFiresItemsRotatesAndHeals()
     {
-        using Game g = Returning(coins: 1000, maxStage: 1, items: "10:00:00:00:00:00:00:00:00:00:00:00");
+        using Game g = NewGame(coins: 1000, maxStage: 1, items: "10:00:00:00:00:00:00:00:00:00:00:00");
         GameManager m = ToStage(g, 1, "SelectItem 0", "SelectDisposable 2");
         GameBlockManager b = g.Find<GameBlockManager>();
         Assert.Equal(0.1f, CRTManager.Instance.noise.alpha, 3);              // the CRT setting is on
@@ -180,9 +144,9 @@ public class StageTests
         Assert.Equal(10 + 20 * 2, (int)m.score);                              // 20 x combo 2
         Assert.Equal(2, b.combo.Count);
 
-        Assert.True(g.WaitFor(() => Taps("R").Count > 0 && Taps("Y").Count > 0 && OnBeat(m.movingNote), 10f));
+        Assert.True(g.WaitFor(() => TapOn("R") != null && TapOn("Y") != null && OnBeat(m.movingNote, 100f, 0.01f), 10f));
         float hp = m.hpGage.value;
-        g.Do(Taps("R")[0], Taps("Y")[0]);                                     // red, then yellow: wrong
+        g.Do(TapOn("R"), TapOn("Y"));                                         // red, then yellow: wrong
         Assert.Equal("INCORRECT", m._missSizeRed.text);
         Assert.Equal(hp - 10f + 4f - 4 * 8f / 60f, m.hpGage.value, 0.01);     // -10, then the yellow alone links (+4)
 
@@ -201,7 +165,7 @@ public class StageTests
     [Fact]
     public void ClearingAStageOpensTheNextShowsItPaysAndGoesOn()
     {
-        using Game g = Returning(maxStage: 1);
+        using Game g = NewGame(maxStage: 1);
         GameManager m = ToStage(g, 1);
         Play(g, m.movingNote, () => (bool)m.musicEnd, 80f);
         Assert.True(m.hpGage.value > 0);
@@ -224,7 +188,7 @@ public class StageTests
     [Fact]
     public void FailingAStageSavesTheShareOfTheSongPlayedAndPaysTheResult()
     {
-        using Game g = Returning(maxStage: 1);
+        using Game g = NewGame(maxStage: 1);
         GameManager m = ToStage(g, 1);
         Assert.True(Link(g, m.movingNote, "Y"));
         Assert.True(g.WaitFor(() => (bool)m.gameOver, 20f));
@@ -245,9 +209,9 @@ public class StageTests
     [Fact]
     public void PauseStopsTimeAndMusicSavesTheSoundSettingsAndTheAppGoingAwayPausesToo()
     {
-        using Game g = Returning(maxStage: 1);
+        using Game g = NewGame(maxStage: 1);
         GameManager m = ToStage(g, 1);
-        Assert.True(g.WaitFor(() => SoundManager.Instance.bgmAudio.isPlaying && Taps(null).Count > 0, 10f));
+        Assert.True(g.WaitFor(() => SoundManager.Instance.bgmAudio.isPlaying && TapOn(null) != null, 10f));
         g.Do("click GameManager.Pause", "wait 0.5");
         Assert.Equal(0f, Time.timeScale);
         Assert.False(SoundManager.Instance.bgmAudio.isPlaying);
@@ -273,7 +237,7 @@ public class StageTests
     [Fact]
     public void WatchingAnAdOnTheResultMultipliesTheCoins()
     {
-        using Game g = Returning(maxStage: 1, crt: false);
+        using Game g = NewGame(maxStage: 1, crt: false);
         GameManager m = ToStage(g, 1);
         Assert.Equal(0f, CRTManager.Instance.noise.alpha);                     // the CRT setting is off
         Assert.True(Link(g, m.movingNote, "R"));
@@ -295,12 +259,12 @@ public class StageTests
     [Fact]
     public void AnOffBeatTapIsAMissAndALinkOfTheBannedColourCostsHpInsteadOfScoring()
     {
-        using Game g = Returning(maxStage: 12, progress: "1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:0.00");
+        using Game g = NewGame(maxStage: 12, progress: "1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:1.00:0.00");
         GameManager m = ToStage(g, 11);                                      // bans Y, R, G, B in turn
         GameBlockManager b = g.Find<GameBlockManager>();
-        Assert.True(g.WaitFor(() => Taps("G").Count > 0 && !OnBeat(m.movingNote, 150f, 0f), 10f));
+        Assert.True(g.WaitFor(() => TapOn("G") != null && !OnBeat(m.movingNote), 10f));
         float hp = m.hpGage.value;
-        g.Do(Taps("G")[0]);                                                   // off the beat: a miss
+        g.Do(TapOn("G"));                                                     // off the beat: a miss
         Assert.Equal("MISS", m._missSizeRed.text);
         Assert.Empty(b.selectedBlockLists);
         Assert.Equal(hp - 2 * 8f / 60f, m.hpGage.value, 0.01);               // no HP lost but the drain
@@ -309,9 +273,9 @@ public class StageTests
         g.Do("wait 0.1");
         Assert.Equal("SCORE+10.00%", m.scorePlusRateText.text);
         int score = m.score;
-        Assert.True(g.WaitFor(() => Taps("Y").Count > 0 && OnBeat(m.movingNote), 10f));
+        Assert.True(g.WaitFor(() => TapOn("Y") != null && OnBeat(m.movingNote, 100f, 0.01f), 10f));
         hp = m.hpGage.value;
-        g.Do(Taps("Y")[0]);
+        g.Do(TapOn("Y"));
         Assert.Equal("INCORRECT", m._missSizeRed.text);
         Assert.Equal(hp - 10f - 2 * 8f / 60f, m.hpGage.value, 0.01);
         Assert.Equal(score, (int)m.score);
@@ -322,15 +286,14 @@ public class StageTests
     [Fact]
     public void TenLinksOfAlternatingColoursStartFeverWhichStopsTheHpDrainAndEnds()
     {
-        using Game g = Returning(maxStage: 5, progress: "1.00:1.00:1.00:1.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00");
+        using Game g = NewGame(maxStage: 5, progress: "1.00:1.00:1.00:1.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00:0.00");
         GameManager m = ToStage(g, 5);                                       // all four colours, no bans
         Play(g, m.movingNote, () => (bool)m.feverMode, 30f);
         float hp = m.hpGage.value;
         g.Do("wait 1");
         Assert.Equal(hp, m.hpGage.value);
         int score = m.score;
-        Assert.True(g.WaitFor(() => Taps(null).Count > 0, 2f));
-        g.Do(Taps(null)[0]);                                                  // any block, any time: yellow x3
+        g.Tap(null, seconds: 2f);                                             // any block, any time: yellow x3
         Assert.True(m.score > score);
         Assert.True(g.WaitFor(() => !m.feverMode, 20f));
         Assert.True(g.WaitFor(() => m.hpGage.value < hp, 3f));

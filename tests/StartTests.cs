@@ -139,7 +139,7 @@ public class StartTests
     [Fact]
     public void ReviewPromptsOpenOnReturnToLobbyAndTheButtonsAnswerThem()
     {
-        using Game g = new Game(beforeBoot: () => { Game.Returning()(); ObscuredPrefs.SetString("StageProgress", AllStagesDone); });
+        using Game g = new Game(beforeBoot: Game.Returning(progress: AllStagesDone));
         g.ToMenu();
         Assert.False(g.Find<LobbyManager>().reviewPopup.activeSelf);
         foreach (int prompt in new[] { 1, 2 })

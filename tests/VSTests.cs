@@ -1,63 +1,28 @@
 // The two-player VS mode (issue 4): the VS lobby and "StageVS", both boards on one screen.
 using System;
-using System.Globalization;
+using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class VSTests
 {
     /// <summary>A returning player with a nickname, every stage open and every item at level lv.</summary>
     static Action Player(int lv = 1)
     {
-        return () =>
-        {
-            Game.Returning()();
-            ObscuredPrefs.SetInt("MaxStage", 12);
-            ObscuredPrefs.SetString("ItemLevel", string.Join(":", Enumerable.Repeat(lv.ToString("00"), 12)));
-        };
+        return Returning(items: string.Join(":", Enumerable.Repeat(lv.ToString("00"), 12)), maxStage: 12);
     }
 
-    /// <summary>A tap on a block of that tag on the user's board that the ray really hits, or null.</summary>
-    static string TapOn(int user, string tag)
-    {
-        VSBlockManager blocks = VSBlockManager.Instance;
-        Camera cam = Camera.main;
-        foreach (BlockComponents b in blocks.workBlockLists[user])
-        {
-            if (!b.blockCollider.enabled || b.blockTransform.tag != tag) continue;
-            Vector3 p = cam.WorldToScreenPoint(b.blockTransform.position);
-            if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, 100) && hit.collider == b.blockCollider)
-                return string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", p.x, p.y);
-        }
-        return null;
-    }
-
-    static bool OnBeat()
-    {
-        Image[] notes = VSManager.Instance.movingNote;
-        for (int i = 0; i < 8; i += 2)
-            if (Vector3.Distance(notes[i].transform.localPosition, notes[i + 1].transform.localPosition) < 150f) return true;
-        return false;
-    }
-
-    static readonly string[] Colours = { "Y", "R", "G", "B" };
-
-    /// <summary>How many blocks of that tag on the user's board a tap can reach.</summary>
-    static int Count(int user, string tag)
-    {
-        Camera cam = Camera.main;
-        return VSBlockManager.Instance.workBlockLists[user].Count(b => b.blockCollider.enabled && b.blockTransform.tag == tag
-            && Physics.Raycast(cam.ScreenPointToRay(cam.WorldToScreenPoint(b.blockTransform.position)), out RaycastHit hit, 100) && hit.collider == b.blockCollider);
-    }
+    /// <summary>The user's board's blocks (for Taps and TapOn).</summary>
+    static IEnumerable<BoxCollider> Board(int user) { return VSBlockManager.Instance.workBlockLists[user].Select(b => b.blockCollider); }
 
     /// <summary>Waits for the start of the next beat window.</summary>
     static void NextBeat(Game g)
     {
-        g.WaitFor(() => !OnBeat(), 2);
-        g.WaitFor(OnBeat, 2);
+        g.WaitFor(() => !OnBeat(VSManager.Instance.movingNote), 2);
+        g.WaitFor(() => OnBeat(VSManager.Instance.movingNote), 2);
     }
 
     /// <summary>In the next beat window, taps these blocks on the user's board (false if one is missing).</summary>
@@ -66,7 +31,7 @@ public class VSTests
         NextBeat(g);
         foreach (string tag in tags)
         {
-            string tap = TapOn(user, tag);
+            string tap = TapOn(tag, Board(user));
             if (tap == null) return false;
             g.Do(tap);
         }
@@ -77,11 +42,11 @@ public class VSTests
     /// R 2, G 3, B 4); returns the colour or null.</summary>
     static string LinkAny(Game g, int user, Func<string, bool> allowed)
     {
-        for (int c = 0; c < 4; c++)
-            if (allowed(Colours[c]) && VSManager.Instance.banBlock[user].ToString() != Colours[c] && Count(user, Colours[c]) > c)
+        foreach (KeyValuePair<string, int> link in LinkLength)
+            if (allowed(link.Key) && VSManager.Instance.banBlock[user].ToString() != link.Key && Taps(link.Key, Board(user)).Count() >= link.Value)
             {
-                for (int k = 0; k <= c; k++) g.Do(TapOn(user, Colours[c]));
-                return Colours[c];
+                for (int k = 0; k < link.Value; k++) g.Do(TapOn(link.Key, Board(user)));
+                return link.Key;
             }
         return null;
     }
@@ -104,7 +69,7 @@ public class VSTests
         while (!until() && !vs.musicEnd)
         {
             NextBeat(g);
-            for (bool linked = true; linked && OnBeat() && !until() && !vs.musicEnd; )
+            for (bool linked = true; linked && OnBeat(vs.movingNote) && !until() && !vs.musicEnd; )
             {
                 string c0 = LinkAny(g, 0, c => !inTurn || c != last);
                 string c1 = VSBlockManager.Instance.feverCombo[1].Count < 8 ? LinkAny(g, 1, c => last2 == null || c == last2) ?? LinkAny(g, 1, c => true) : null;
@@ -143,7 +108,7 @@ public class VSTests
     {
         using Game g = new Game(beforeBoot: Player());
         VSManager vs = ToVS(g, 1);
-        Assert.True(g.WaitFor(() => Count(0, "Y") > 0 && Count(1, "R") > 1, 20));
+        Assert.True(g.WaitFor(() => TapOn("Y", Board(0)) != null && Taps("R", Board(1)).Count() > 1, 20));
         Assert.True(Link(g, 0, "Y"));           // player 1, bottom board: a yellow (10 points, 3 coins, 3 HP)
         Assert.True(Link(g, 1, "R", "R"));      // player 2, top board: a red pair (20 points, 4 coins, 8 HP)
         Assert.Equal(new[] { 10, 20 }, vs.score.Select(x => (int)x));
@@ -164,7 +129,7 @@ public class VSTests
     {
         using Game g = new Game(beforeBoot: Player(10));
         VSManager vs = ToVS(g, 2, "click VSLobbyManager.SelectItem2 4");
-        Play(g, () => vs.banBlock[1] == Block.Y && Count(1, "ITEM_LEO") > 0 && Count(1, "R") > 0);
+        Play(g, () => vs.banBlock[1] == Block.Y && TapOn("ITEM_LEO", Board(1)) != null && TapOn("R", Board(1)) != null);
         Assert.Equal(Block.Y, vs.banBlock[0]);
         Assert.True(Link(g, 1, "ITEM_LEO", "R"));
         Assert.True(g.Printed("Leo"));
@@ -173,7 +138,7 @@ public class VSTests
 
         float hp = vs.hpGage[0].value;
         int score = vs.score[0];
-        Assert.True(g.WaitFor(() => Count(0, "Y") > 0 && Count(1, "Y") > 0, 3));
+        Assert.True(g.WaitFor(() => TapOn("Y", Board(0)) != null && TapOn("Y", Board(1)) != null, 3));
         Assert.True(Link(g, 0, "Y"));           // banned for player 1: a wrong link
         Assert.Equal(score, (int)vs.score[0]);
         Assert.True(vs.hpGage[0].value < hp - 9);
@@ -191,12 +156,12 @@ public class VSTests
         Assert.True(g.Printed("FEVER!!"));
 
         g.Do("wait 1");
-        g.WaitFor(() => !OnBeat(), 2);
+        g.WaitFor(() => !OnBeat(vs.movingNote), 2);
         int score = vs.score[0];
-        g.Do(TapOn(0, VSBlockManager.Instance.workBlockLists[0].First(b => b.blockCollider.enabled).blockTransform.tag));
+        g.Do(TapOn(VSBlockManager.Instance.workBlockLists[0].First(b => b.blockCollider.enabled).blockTransform.tag, Board(0)));
         Assert.True(vs.score[0] > score);       // off the beat, in fever: counts
-        g.WaitFor(() => !OnBeat(), 2);
-        g.Do(TapOn(1, VSBlockManager.Instance.workBlockLists[1].First(b => b.blockCollider.enabled).blockTransform.tag));
+        g.WaitFor(() => !OnBeat(vs.movingNote), 2);
+        g.Do(TapOn(VSBlockManager.Instance.workBlockLists[1].First(b => b.blockCollider.enabled).blockTransform.tag, Board(1)));
         Assert.Equal("MISS", vs._missSizeRed[1].text);
     }
 

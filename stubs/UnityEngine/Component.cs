@@ -26,6 +26,5 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled { get { return enabled && go != null && go.activeInHierarchy; } }
     }
 }

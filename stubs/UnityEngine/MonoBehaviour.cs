@@ -18,11 +18,6 @@ namespace UnityEngine
                 if (c.owner == this && c.methodName == methodName) c.done = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;
-        }
-
         public void Invoke(string methodName, float time) { Engine.invokes.Add(new Invocation(this, methodName, Time.now + time, 0)); }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)

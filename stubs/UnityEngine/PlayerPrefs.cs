@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs: typed int/float/string values saved to PlayerPrefs.txt in Engine.DataFolder on every change.
+// Stand-in for Unity's PlayerPrefs: typed int/string values saved to PlayerPrefs.txt in Engine.DataFolder on every change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,23 +9,18 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        // value: "i:", "f:" or "s:" then the text
+        // value: "i:" or "s:" then the text
         static Dictionary<string, string> values;
         static string file;
 
         static Dictionary<string, string> Values { get { if (values == null) Load(); return values; } }
 
         public static void SetInt(string key, int value) { Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, "s:" + (value ?? "")); }
 
         public static int GetInt(string key, int defaultValue = 0)
         {
             return Get(key, "i:", out string s) ? int.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
-        }
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Get(key, "f:", out string s) ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
         }
         public static string GetString(string key, string defaultValue = "")
         {
@@ -33,8 +28,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
 
         public static void Save()
         {

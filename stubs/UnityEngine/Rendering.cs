@@ -17,7 +17,6 @@ namespace UnityEngine
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public Material() { }
         public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
     }
 
     public sealed class Shader : Object
@@ -46,7 +45,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, int> integers = new Dictionary<string, int>();
         public void SetInteger(string name, int value) { integers[name] = value; }
-        public int GetInteger(string name) { return integers.TryGetValue(name, out int v) ? v : 0; }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; } = (float)FrameSeconds;
         public static float unscaledDeltaTime { get; private set; } = (float)FrameSeconds;
         public static float time { get { return (float)now; } }
-        public static float unscaledTime { get { return (float)unscaledNow; } }
         public static int frameCount { get; private set; }
         public static float timeScale { get { return scale; } set { scale = value < 0 ? 0 : value; } }
 

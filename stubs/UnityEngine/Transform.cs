@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
-        public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
         internal Affine World
@@ -50,8 +49,6 @@ namespace UnityEngine
         // Space.Self, as Unity's default
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 
-        public Vector3 TransformPoint(Vector3 p) { return World.Point(p); }
-        public Vector3 InverseTransformPoint(Vector3 p) { return World.Invert(out Affine inv) ? inv.Point(p) : Vector3.zero; }
 
         Vector3 LossyScale()
         {

@@ -29,7 +29,6 @@ namespace UnityEngine
         public string url { get; }
         public string text { get; } = "";
         public string error { get; }
-        public bool isDone { get { return true; } }
         public override bool keepWaiting { get { return false; } }
     }
 }

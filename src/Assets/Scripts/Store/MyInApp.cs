@@ -15,7 +15,7 @@ public class MyInApp : Singleton<MyInApp>
         UnityPurchasing.Purchase(productId, OnPurchased, OnFailed);
     }
 
-    void OnPurchased(string productId)
+    public void OnPurchased(string productId)
     {
         switch (productId)
         {
@@ -68,7 +68,7 @@ public class MyInApp : Singleton<MyInApp>
         }
     }
 
-    void OnFailed(string productId, string reason)
+    public void OnFailed(string productId, string reason)
     {
         if (StoreManager.Instance != null)
         {
