@@ -487,11 +487,34 @@ public class User : Singleton<User> {
             }
 
             if (ObscuredPrefs.HasKey("DoubleStepScore"))
+            {
                 _userDoubleStepScore = ObscuredPrefs.GetInt("DoubleStepScore");
+            }
+            else
+            {
+                _userDoubleStepScore = 0;
+                ObscuredPrefs.SetInt("DoubleStepScore", 0);
+            }
+
             if (ObscuredPrefs.HasKey("OffBeatScore"))
+            {
                 _userOffBeatScore = ObscuredPrefs.GetInt("OffBeatScore");
+            }
+            else
+            {
+                _userOffBeatScore = 0;
+                ObscuredPrefs.SetInt("OffBeatScore", 0);
+            }
+
             if (ObscuredPrefs.HasKey("DontStopScore"))
+            {
                 _userDontStopScore = ObscuredPrefs.GetInt("DontStopScore");
+            }
+            else
+            {
+                _userDontStopScore = 0;
+                ObscuredPrefs.SetInt("DontStopScore", 0);
+            }
 
             if (ObscuredPrefs.HasKey("RemoveAD"))
             {

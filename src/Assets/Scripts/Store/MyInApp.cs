@@ -15,11 +15,11 @@ public class MyInApp : Singleton<MyInApp>
         UnityPurchasing.Purchase(productId, OnPurchased, OnFailed);
     }
 
-    public void OnPurchased(string productId)
+    void OnPurchased(string productId)
     {
         switch (productId)
         {
-            // 코인: StoreManager의 purchaseCoin + 보너스 (purchaseCoinBonusRate)
+            // 코인: StoreManager의 purchaseCoin + 보너스 (purchaseCoinBonusRate, StoreManager.cs:143-145)
             case "cash1000":
                 AddCoin(10000);
                 break;
@@ -68,7 +68,7 @@ public class MyInApp : Singleton<MyInApp>
         }
     }
 
-    public void OnFailed(string productId, string reason)
+    void OnFailed(string productId, string reason)
     {
         if (StoreManager.Instance != null)
         {

@@ -1,7 +1,5 @@
-using UnityEngine.Purchasing;
-
 //원스토어 결제
-//지급과 실패 처리는 MyInApp과 같다
+//결제, 지급, 실패 처리는 MyInApp과 같은 경로
 public class OneStoreIapManager : Singleton<OneStoreIapManager>
 {
     void Awake()
@@ -11,6 +9,6 @@ public class OneStoreIapManager : Singleton<OneStoreIapManager>
 
     public void BuyProduct(string productId)
     {
-        UnityPurchasing.Purchase(productId, MyInApp.Instance.OnPurchased, MyInApp.Instance.OnFailed);
+        MyInApp.Instance.BuyProduct(productId);
     }
 }
