@@ -69,9 +69,9 @@ public static class Commands
                 case "quit" when a.Length == 1: Quit(); return;
             }
         }
-        catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+        catch (Exception e)   // a typed command never stops the app: what went wrong is printed
         {
-            Engine.Output("bad command: " + line.Trim() + " (" + e.Message + ")");
+            Engine.Output("bad command: " + line.Trim() + " (" + (e.InnerException ?? e).Message + ")");
             return;
         }
         Engine.Output(Usage);
@@ -96,7 +96,8 @@ public static class Commands
         Engine.Output("app quit");
     }
 
-    /// <summary>Calls a public method of the live component of that type name, as a button wired to it does.</summary>
+    /// <summary>Calls a public method of the live component of that type name in the scene, as a button wired to it
+    /// does (the boot scene's persistent managers, such as User or MyInApp, have no buttons).</summary>
     static void Click(string target, string arg)
     {
         int dot = target.LastIndexOf('.');
@@ -104,23 +105,16 @@ public static class Commands
         string typeName = target.Substring(0, dot), method = target.Substring(dot + 1);
         Type type = typeof(Manager).Assembly.GetTypes().Concat(typeof(Component).Assembly.GetTypes())
             .FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
-        Component c = type == null ? null : UnityEngine.Object.FindObjectOfType(type) as Component;
-        if (c == null) { Engine.Output("click: no live " + typeName); return; }
+        Component c = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).OfType<Component>()
+            .FirstOrDefault(x => !Scenes.Persistent(x.gameObject));
+        if (c == null) { Engine.Output("click: no live " + typeName + " in the scene"); return; }
         int argc = arg == null ? 0 : 1;
         MethodInfo m = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == argc);
         if (m == null) { Engine.Output("click: " + typeName + " has no public method " + method + (argc == 1 ? "(N)" : "()")); return; }
-        object[] args = argc == 0 ? new object[0] : new[] { ArgFor(m.GetParameters()[0].ParameterType, arg) };
+        object[] args = argc == 0 ? new object[0] : new[] { Scenes.ConvertTo(arg, m.GetParameters()[0].ParameterType) };
         Engine.Call(c, method, args);
         Frames(1);
-    }
-
-    static object ArgFor(Type t, string s)
-    {
-        if (t == typeof(string)) return s;
-        if (t == typeof(bool)) return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase);
-        if (t.IsEnum) return Enum.ToObject(t, int.Parse(s, CultureInfo.InvariantCulture));
-        return Convert.ChangeType(Num(s), t, CultureInfo.InvariantCulture);
     }
 
     /// <summary>Active objects with an enabled collider: name, tag, screen point.</summary>

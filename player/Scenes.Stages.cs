@@ -65,27 +65,18 @@ public static partial class Scenes
     static void StageScene(string name)
     {
         int stage = int.Parse(name.Substring(5));
-        // the stage's own song: bgms[stage] (the stage lobby has chosen it already; a scene loaded on its own plays its own)
-        Manager.Instance.selectStage = stage;
-        SoundManager.Instance.selectedBGM = stage;
-
         GameObject go = BlockScene(typeof(GameManager), typeof(GameBlockManager), typeof(GameSoundManager));
         GameManager game = go.GetComponent<GameManager>();
         game.appearBlock = stageColours[stage - 1];
         game.banOrder = stageBans[stage - 1];
         GameSounds(go.GetComponent<GameSoundManager>());
 
-        foreach (string s in new[] { "hpGage", "hpGageBack" })
-        {
-            Slider hp = (Slider)Field(game, s);
-            hp.maxValue = 100f;
-            hp.value = 100f;
-        }
-        game.movingNote = Notes(go);
+        HpBars(game);
+        game.movingNote = Notes(Child(go, "notes"), 300f, -500f);
         game._feverBackground = FeverBackground(go);
-        foreach (Image w in FieldArray<Image>(game, "warning")) Transparent(w);
-        foreach (Image b in FieldArray<Image>(game, "banImage")) b.gameObject.SetActive(false);
-        foreach (Image b in FieldArray<Image>(game, "blockImage")) b.gameObject.SetActive(false);
+        foreach (Image w in (Image[])Field(game, "warning")) Transparent(w);
+        foreach (Image b in (Image[])Field(game, "banImage")) b.gameObject.SetActive(false);
+        foreach (Image b in (Image[])Field(game, "blockImage")) b.gameObject.SetActive(false);
 
         GameObject pause = Popup(game, "pausePopup");
         Under(pause, game, "pausePanel", "bgmText", "fxText");
@@ -109,10 +100,10 @@ public static partial class Scenes
         GameObject go = BlockScene(typeof(TutorialManager), typeof(TutorialBlockManager), typeof(TutorialSoundManager));
         TutorialManager tutorial = go.GetComponent<TutorialManager>();
         GameSounds(go.GetComponent<TutorialSoundManager>());
-        tutorial.movingNote = Notes(go);
+        tutorial.movingNote = Notes(Child(go, "notes"), 300f, -500f);
         tutorial._feverBackground = FeverBackground(go);
-        foreach (Image w in FieldArray<Image>(tutorial, "warning")) Transparent(w);
-        foreach (Image b in FieldArray<Image>(tutorial, "banImage")) b.gameObject.SetActive(false);
+        foreach (Image w in (Image[])Field(tutorial, "warning")) Transparent(w);
+        foreach (Image b in (Image[])Field(tutorial, "banImage")) b.gameObject.SetActive(false);
         Transparent((Text)Field(tutorial, "tutorialTextUI"));
 
         GameObject clear = Popup(tutorial, "gameClearPopup");
@@ -126,21 +117,34 @@ public static partial class Scenes
         Under(result, tutorial, "resultPanel", "resultMaxComboText", "resultScoreText", "resultCoinText");
     }
 
-    // ---- parts of the stage and tutorial scenes -----------------------------------------------------------------
+    // ---- parts of the block scenes (stages, tutorial, arcade modes, VS) -----------------------------------------
 
-    /// <summary>The 8 moving notes of the beat bar: the even ones start at the left, the odd ones at the right (inactive
-    /// until they move); a pair counts a tap when its notes are less than 150 apart.</summary>
-    static Image[] Notes(GameObject parent)
+    /// <summary>The 8 moving notes of the beat bar, under parent at height y: the even ones start at -x, the odd ones at x
+    /// (inactive until they move; a pair slides to 0 in two beats); a pair counts a tap when its notes are less than 150 apart.</summary>
+    static Image[] Notes(GameObject parent, float x, float y)
     {
-        GameObject bar = Child(parent, "notes");
         Image[] notes = new Image[8];
         for (int i = 0; i < 8; i++)
         {
-            GameObject note = Inactive(Child(bar, "movingNote" + i, typeof(Image)));
-            note.transform.localPosition = new Vector3(i % 2 == 0 ? -300f : 300f, -500f, 0f);
+            GameObject note = Inactive(Child(parent, "movingNote" + i, typeof(Image)));
+            note.transform.localPosition = new Vector3(i % 2 == 0 ? -x : x, y, 0f);
             notes[i] = note.GetComponent<Image>();
         }
         return notes;
+    }
+
+    /// <summary>The HP bars (fields hpGage and hpGageBack, made under parent if given; in VS arrays, one bar a player), full at 100.</summary>
+    static void HpBars(Component owner, GameObject parent = null)
+    {
+        foreach (string bar in new[] { "hpGage", "hpGageBack" })
+        {
+            object v = Field(owner, bar, parent);
+            foreach (Slider hp in v as Slider[] ?? new[] { (Slider)v })
+            {
+                hp.maxValue = 100f;
+                hp.value = 100f;
+            }
+        }
     }
 
     /// <summary>The two fever backgrounds (images at y 0 and -1280 that scroll in fever), hidden until fever.</summary>
@@ -157,10 +161,10 @@ public static partial class Scenes
         return backgrounds;
     }
 
-    /// <summary>A popup: a CanvasGroup, hidden (alpha 0, not blocking); returns its object.</summary>
-    static GameObject Popup(Component owner, string field)
+    /// <summary>A popup: a CanvasGroup (made under parent if given), hidden (alpha 0, not blocking); returns its object.</summary>
+    static GameObject Popup(Component owner, string field, GameObject parent = null)
     {
-        CanvasGroup popup = (CanvasGroup)Field(owner, field);
+        CanvasGroup popup = (CanvasGroup)Field(owner, field, parent);
         popup.alpha = 0f;
         popup.blocksRaycasts = false;
         return popup.gameObject;
@@ -169,12 +173,6 @@ public static partial class Scenes
     static void Transparent(Graphic g)
     {
         g.color = new Color(g.color.r, g.color.g, g.color.b, 0f);
-    }
-
-    /// <summary>An array field filled as the loader would (its objects made now).</summary>
-    static T[] FieldArray<T>(Component c, string field) where T : UnityEngine.Object
-    {
-        return (T[])Field(c, field);
     }
 
     /// <summary>The sound manager's effect clips: one second each (the clear effect's length sets the clear sound's time).</summary>

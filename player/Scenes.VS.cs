@@ -76,28 +76,15 @@ public static partial class Scenes
         // the shared beat notes in the middle of the screen, between the boards (as in the other beat modes, a pair
         // slides from x = -360 and 360 to 0 in two beats)
         GameObject canvas = Obj("Canvas");
-        vs.movingNote = new Image[8];
-        for (int i = 0; i < 8; i++)
-        {
-            GameObject note = Inactive(Child(canvas, "movingNote" + i, typeof(Image)));
-            note.transform.localPosition = new Vector3(i % 2 == 0 ? -360f : 360f, 0f, 0f);
-            vs.movingNote[i] = note.GetComponent<Image>();
-        }
+        vs.movingNote = Notes(canvas, 360f, 0f);
         vs.appearBlock = new[] { Block.Y, Block.R, Block.G, Block.B };
         // as in OffBeat: no ban for the first 10 s, then a colour every 10 s (after a 3 s warning), for both players at once
         vs.banOrder = new[] { Block.NONE, Block.Y, Block.R, Block.G, Block.B };
 
         // each player's HP bars and gauges (arrays by user; the fields suffixed 1 and 2 are player 1's and player 2's)
-        foreach (string bar in new[] { "hpGage", "hpGageBack" })
-        {
-            Slider[] hp = { Child(canvas, bar + "1", typeof(Slider)).GetComponent<Slider>(), Child(canvas, bar + "2", typeof(Slider)).GetComponent<Slider>() };
-            foreach (Slider s in hp)
-            {
-                s.maxValue = 100f;
-                s.value = 100f;
-            }
-            Set(vs, bar, hp);
-        }
+        vs.hpGage = new Slider[2];
+        vs.hpGageBack = new Slider[2];
+        HpBars(vs, canvas);
         for (int p = 1; p <= 2; p++)
         {
             Set(vs, "blockImage" + p, new Image[4]);
@@ -108,9 +95,9 @@ public static partial class Scenes
             Set(vs, "itemEffect" + p, new Image[9]);
             Set(vs, "itemInEffect" + p, new Image[9]);
             Set(vs, "floorParicle" + p, new ParticleSystem[5]);
-            foreach (Image w in FieldArray<Image>(vs, "warning" + p)) Transparent(w);
+            foreach (Image w in (Image[])Field(vs, "warning" + p)) Transparent(w);
             foreach (string hidden in new[] { "blockImage", "banImage" })
-                foreach (Image b in FieldArray<Image>(vs, hidden + p)) b.gameObject.SetActive(false);
+                foreach (Image b in (Image[])Field(vs, hidden + p)) b.gameObject.SetActive(false);
         }
         foreach (string perPlayer in new[] { "hpGageImage", "_fever", "_feverGaugeTransform", "_feverSizeRed", "_feverSizeYellow", "_combo",
             "_comboSizeRed", "_comboSizeYellow", "_missSizeRed", "_missSizeWhite", "scorePlusRateText", "coinPlusRateText", "hpUp", "hpPotion" })

@@ -2,7 +2,6 @@
 // played from their lobby to their result.
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -30,12 +29,6 @@ public class ArcadeATests
         g.Do(lobbyClicks.Select(c => "click " + mode + "LobbyManager." + c).ToArray());
         g.Do("click " + mode + "LobbyManager.GoToStage", "wait 1.2");
         Assert.Equal("Stage" + mode, g.Scene);
-    }
-
-    static int[] ServerScores(Game g)
-    {
-        string line = File.ReadAllLines(Path.Combine(g.DataFolder, "Server.txt")).Single();
-        return line.Split('\t').Single(f => f.StartsWith("Scores=")).Substring(7).Split(':').Select(int.Parse).ToArray();
     }
 
     [Fact]
@@ -117,7 +110,7 @@ public class ArcadeATests
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt("NoMercyScore"));
         Assert.Equal(score, ObscuredPrefs.GetInt("TotalScore"));
-        Assert.Equal(score, ServerScores(g)[2]);
+        Assert.Equal(score, g.ServerScore(2));
 
         g.Do("click NoMercyManager.ViewAds");
         Assert.True(m.resultAD.activeSelf);
@@ -155,7 +148,7 @@ public class ArcadeATests
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt("SuddenDeathScore"));
         Assert.Equal(500 + score, ObscuredPrefs.GetInt("TotalScore"));
-        Assert.Equal(score, ServerScores(g)[3]);
+        Assert.Equal(score, g.ServerScore(3));
         g.Do("click SuddenDeathManager.Home", "wait 1.2");
         Assert.Equal("05_ArcadeSelect", g.Scene);
     }
@@ -182,7 +175,7 @@ public class ArcadeATests
         g.Do("wait 3.5");
         Assert.Equal((int)m.rewardCoin, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt("DoubleStepScore"));
-        Assert.Equal(score, ServerScores(g)[4]);
+        Assert.Equal(score, g.ServerScore(4));
         g.Do("click DoubleStepManager.MyItem", "wait 1.2");
         Assert.Equal("09_MyItem", g.Scene);
     }

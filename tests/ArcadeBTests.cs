@@ -2,7 +2,6 @@
 // its lobby to its result with the player's commands.
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -17,11 +16,12 @@ public class ArcadeBTests
         return new Game(beforeBoot: Returning(seed: 7, more: () => ObscuredPrefs.SetInt("NoMercyScore", 100)));
     }
 
-    // From the lobby menu through the arcade select and the mode's lobby into the mode's stage.
-    static T ToMode<T>(Game g, string mode) where T : Component
+    // From the lobby menu through the arcade select and the mode's lobby (and its clicks) into the mode's stage.
+    static T ToMode<T>(Game g, string mode, params string[] lobbyClicks) where T : Component
     {
-        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 2", "click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 2",
-            "click " + mode + "LobbyManager.GoToStage");
+        g.ToMenu().Do("click LobbyManager.GoToArcadeSelect", "wait 2", "click ArcadeSelectManager.GoTo" + mode + "Lobby", "wait 2");
+        g.Do(lobbyClicks.Select(c => "click " + mode + "LobbyManager." + c).ToArray());
+        g.Do("click " + mode + "LobbyManager.GoToStage");
         Assert.True(g.WaitFor(() => g.Scene == "Stage" + mode, 5), "no Stage" + mode);
         return g.Find<T>();
     }
@@ -34,8 +34,7 @@ public class ArcadeBTests
         Assert.Equal(3, ObscuredPrefs.GetInt("Coin"));
         Assert.Equal(score, ObscuredPrefs.GetInt(key));
         Assert.Equal(100 + score, ObscuredPrefs.GetInt("TotalScore"));
-        string scores = File.ReadAllText(Path.Combine(g.DataFolder, "Server.txt")).Split('\t').First(f => f.StartsWith("Scores="));
-        Assert.Equal(score, int.Parse(scores.Substring(7).Split(':')[board]));
+        Assert.Equal(score, g.ServerScore(board));
     }
 
     [Fact]
@@ -120,20 +119,17 @@ public class ArcadeBTests
     [Fact]
     public void DontStop_WrongFourthColourAfterAnItemIsIncorrect()
     {
-        using (Game g = NewGame())
+        using (Game g = new Game(beforeBoot: Returning(items: "10:00:10:10:00:00:00:00:00:00:00:00", maxStage: 4, seed: 1)))
         {
-            DontStopManager m = ToMode<DontStopManager>(g, "DontStop");
+            DontStopManager m = ToMode<DontStopManager>(g, "DontStop", "SelectItem 0", "SelectItem 2", "SelectItem 3");
             DontStopBlockManager b = g.Find<DontStopBlockManager>();
-            Assert.True(g.WaitFor(() => b.workBlockLists.Count >= 4 && OnBeat(m.movingNote), 12f));
-            Block[] chain = { Block.ITEM_ARIES, Block.B, Block.B, Block.R };
-            BlockComponents[] blocks = b.workBlockLists.Take(4).ToArray();
+            Assert.True(g.WaitFor(() => TapOn("ITEM") != null && Taps("B").Count() >= 2 && TapOn("R") != null
+                && OnBeat(m.movingNote, apart: 100f), 12f));                 // still 100 apart: the beat lasts 20 frames more
+            g.Do(TapOn("ITEM"), Taps("B").First(), Taps("B").Last());
+            Assert.Equal(3, b.selectedBlockLists.Count);
             float hp = m.hpGage.value;
-            for (int i = 0; i < chain.Length; i++)
-            {
-                blocks[i].type = chain[i];
-                Engine.Call(b, "InBlock", blocks[i].blockTransform.gameObject);
-            }
-            Assert.Equal(10f, hp - m.hpGage.value, 3);
+            g.Do(TapOn("R"));
+            Assert.Equal(10f + 2 * 10f / 60, hp - m.hpGage.value, 2);         // and the drain of the tap's two frames
             Assert.Equal("INCORRECT", m._missSizeRed.text);
             Assert.Equal(new[] { Block.R }, b.selectedBlockLists.Select(x => x.type));
         }

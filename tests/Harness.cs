@@ -130,6 +130,16 @@ public sealed class Game : IDisposable
     /// <summary>The live component of type T (also on persistent objects).</summary>
     public T Find<T>() where T : UnityEngine.Object { return (T)UnityEngine.Object.FindObjectOfType(typeof(T)); }
 
+    /// <summary>A field the server stand-in keeps of the one user (Server.txt: a line of KEY=VALUE fields split by tabs).</summary>
+    public string Server(string key)
+    {
+        string line = File.ReadAllLines(Path.Combine(DataFolder, "Server.txt")).Single();
+        return line.Split('\t').Single(f => f.StartsWith(key + "=")).Substring(key.Length + 1);
+    }
+
+    /// <summary>The server's score on a board (0 total, 1 Challenge, 2 NoMercy, 3 SuddenDeath, 4 DoubleStep, 5 OffBeat, 6 DontStop).</summary>
+    public int ServerScore(int board) { return int.Parse(Server("Scores").Split(':')[board]); }
+
     public bool Printed(string part) { return Lines.Any(l => l.Contains(part)); }
 
     /// <summary>The lines printed from now on by these commands.</summary>

@@ -110,7 +110,7 @@ public class StartTests
         Assert.Equal("A", nickname.nicknameText[1].text);
         g.Do("click CreateNicknameManager.Down 2", "click CreateNicknameManager.CreateNickame", "wait 1");
         Assert.Equal("9AB", ObscuredPrefs.GetString("Nickname"));
-        Assert.Contains("Nickname=9AB", File.ReadAllText(Path.Combine(g.DataFolder, "Server.txt")));
+        Assert.Equal("9AB", g.Server("Nickname"));
         Assert.True(g.Printed("scene 08_Rank"));
         g.Load("CreateNickname").Do("wait 1", "click CreateNicknameManager.GoToLobby", "wait 1");
         Assert.Equal("02_Lobby", g.Scene);
@@ -169,7 +169,7 @@ public class StartTests
         Thread.Sleep(1100);                               // real time in the foreground
         g.Do("wait 30");
         Assert.True(ObscuredPrefs.GetInt("PlayTime") >= 1);
-        Assert.Matches("PlayTime=[1-9]", File.ReadAllText(Path.Combine(g.DataFolder, "Server.txt")));
+        Assert.Matches("^[1-9]", g.Server("PlayTime"));
     }
 
     [Fact]

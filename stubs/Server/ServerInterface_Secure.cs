@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -229,10 +230,7 @@ public class ServerInterface_Secure : Singleton<ServerInterface_Secure>
 
     private static List<Record> Ranking(List<Record> records, int board)
     {
-        List<Record> ranking = records.FindAll(r => r.scores[board] > 0);
-        List<Record> order = new List<Record>(ranking);
-        ranking.Sort((a, b) => a.scores[board] != b.scores[board] ? b.scores[board].CompareTo(a.scores[board]) : order.IndexOf(a).CompareTo(order.IndexOf(b)));
-        return ranking;
+        return records.Where(r => r.scores[board] > 0).OrderByDescending(r => r.scores[board]).ToList();
     }
 
     private static int Total(Record record)

@@ -4,9 +4,9 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public AudioClip() { }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        internal int samples { get; private set; }
+        internal int channels { get; private set; }
+        internal int frequency { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -31,11 +31,11 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float time { get; private set; }
 
-        // From the start of the clip.
+        // From the start of the clip; an inactive object's source does not play.
         public void Play()
         {
             Stop();
-            playing = current != null;
+            playing = current != null && gameObject.activeInHierarchy;
         }
         public void Pause() { if (playing) paused = true; }
         public void UnPause() { paused = false; }
@@ -47,7 +47,7 @@ namespace UnityEngine
         internal void Advance(float seconds)
         {
             if (!isPlaying) return;
-            if (current == null || !enabled || !gameObject.activeInHierarchy || !gameObject.InScene) { Stop(); return; }
+            if (current == null || !enabled || !gameObject.InScene) { Stop(); return; }
             time += seconds;
             float length = current.length;
             if (time < length) return;

@@ -103,20 +103,21 @@ namespace UnityEngine
             {
                 if (dirty) Compact();
                 Time.Advance();
-                foreach (MonoBehaviour mb in Behaviours())
+                List<MonoBehaviour> behaviours = Behaviours();   // components added during this frame wait for the next
+                foreach (MonoBehaviour mb in behaviours)
                     if (mb.awoken && !mb.started && mb.enabled && Live(mb))
                     {
                         mb.started = true;
                         if (Send(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine, null);
                     }
-                foreach (MonoBehaviour mb in Behaviours())
+                foreach (MonoBehaviour mb in behaviours)
                     if (mb.started && mb.enabled && Live(mb)) Send(mb, "Update");
                 StepCoroutines();
                 StepInvokes();
                 if (Ticking != null)
                     foreach (Action<float> tick in Ticking.GetInvocationList())
                         try { tick(Time.deltaTime); } catch (Exception e) { Debug.LogException(e); }
-                foreach (Component c in components.ToArray())
+                foreach (Component c in components)
                     if (c is AudioSource a && !a.destroyed) a.Advance(Time.unscaledDeltaTime);
                 Input.EndFrame();
             }
@@ -228,6 +229,7 @@ namespace UnityEngine
             }
         }
 
+        // Deactivation stops the object's coroutines and audio at once (as Unity does); nothing checks it per frame.
         internal static void ActiveChanged(GameObject go)
         {
             Component[] inside = go.GetComponentsInChildren<Component>(true);
@@ -354,7 +356,7 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray())
             {
                 if (c.done) continue;
-                if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { c.done = true; continue; }
+                if (c.owner.destroyed) { c.done = true; continue; }
                 if (c.frame == Time.frameCount) continue;
                 bool ready;
                 try { ready = Ready(c); }

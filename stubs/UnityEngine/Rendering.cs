@@ -1,6 +1,4 @@
 // Stand-in for Unity's rendering components and assets: Renderer, MeshRenderer, Material, Shader, Sprite, Font, ParticleSystem, Animator, CanvasGroup (state only, nothing is drawn).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public class Renderer : Component
@@ -14,9 +12,8 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public Material() { }
-        public void SetColor(string name, Color value) { colors[name] = value; }
+        public void SetColor(string name, Color value) { }
     }
 
     public sealed class Shader : Object
@@ -36,15 +33,14 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
+        internal bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
     }
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-        public void SetInteger(string name, int value) { integers[name] = value; }
+        public void SetInteger(string name, int value) { }
     }
 
     public sealed class CanvasGroup : Behaviour

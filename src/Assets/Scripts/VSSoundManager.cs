@@ -20,7 +20,7 @@ public class VSSoundManager : Singleton<VSSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(touch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(touch);
         }
     }
 
@@ -28,7 +28,7 @@ public class VSSoundManager : Singleton<VSSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(banTouch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(banTouch);
         }
     }
 
@@ -36,7 +36,7 @@ public class VSSoundManager : Singleton<VSSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(correct, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(correct);
         }
     }
 
@@ -44,7 +44,7 @@ public class VSSoundManager : Singleton<VSSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(incorrect, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(incorrect);
         }
     }
 
@@ -52,7 +52,7 @@ public class VSSoundManager : Singleton<VSSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(shield, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(shield);
         }
     }
 }

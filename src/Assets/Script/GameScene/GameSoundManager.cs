@@ -53,7 +53,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(touch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(touch);
         }
     }
 
@@ -61,7 +61,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(banTouch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(banTouch);
         }
     }
 
@@ -69,7 +69,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(correct, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(correct);
         }
     }
 
@@ -77,7 +77,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(incorrect, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(incorrect);
         }
     }
 
@@ -85,7 +85,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(clapping, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(clapping);
         }
     }
 
@@ -93,7 +93,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(score, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(score);
         }
     }
 
@@ -101,7 +101,7 @@ public class GameSoundManager : Singleton<GameSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(shield, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(shield);
         }
     }
 }

@@ -30,7 +30,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(touch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(touch);
         }
     }
 
@@ -38,7 +38,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(banTouch, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(banTouch);
         }
     }
 
@@ -46,7 +46,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(correct, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(correct);
         }
     }
 
@@ -54,7 +54,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(incorrect, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(incorrect);
         }
     }
 
@@ -62,7 +62,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(score, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(score);
         }
     }
 
@@ -70,7 +70,7 @@ public class SuddenDeathSoundManager : Singleton<SuddenDeathSoundManager>
     {
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlayOneShotFX(shield, 1f, 0f);
+            SoundManager.Instance.PlayOneShotFX(shield);
         }
     }
 }
