@@ -23,6 +23,9 @@ public static partial class Scenes
         go.GetComponent<VSLobbySoundManager>().bgm = Clip("VSLobby", 60f);
         lobby.readyButtonSprite = new[] { new Sprite { name = "notReady" }, new Sprite { name = "ready" } };
 
+        // the lobby's background: a press on empty space is over it, as on the device
+        EventSystem.SetScreenRect(Child(go, "Background", typeof(Image)), 0f, 0f, 720f, 1280f);
+
         // each player's half: the ready button, the 12 item buttons ("ItemNN": a held press shows the explanation)
         // and the explanation popup; player 1 is the bottom half, player 2 the top half
         lobby.readyButton = new Image[2];
