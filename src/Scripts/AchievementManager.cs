@@ -30,18 +30,12 @@ public class AchievementManager : Singleton<AchievementManager>
     //아이템 강화
     public void Item(int itemIndex)
     {
-        if (itemIndex < 0 || itemIndex >= (int)ZODIAC.TOTAL)
-            return;
-
         Report(itemID + ((ZODIAC)itemIndex).ToString(), (int)ItemManager.Instance.GetItem(itemIndex).level * 10);
     }
 
     //스테이지 클리어 (1 ~ 12)
     public void ClearStage(int stage)
     {
-        if (stage < 1 || stage > (int)ZODIAC.TOTAL)
-            return;
-
         Report(clearStageID + ((ZODIAC)(stage - 1)).ToString(), 100);
     }
 

@@ -24,7 +24,6 @@ public class ServerInterface_Secure : Singleton<ServerInterface_Secure>
         public string id;
         public string nickname = "NONE";
         public int coin;
-        public int cash;
         public int maxStage = 1;
         public string stageProgress = "";
         public string itemLevel = "";
@@ -111,11 +110,7 @@ public class ServerInterface_Secure : Singleton<ServerInterface_Secure>
 
     public void ChangeCoin(int coin, int cash)
     {
-        Send(r =>
-        {
-            r.coin += coin;
-            r.cash += cash;
-        });
+        Send(r => r.coin += coin);
     }
 
     public void SetMaxStage()
@@ -311,7 +306,6 @@ public class ServerInterface_Secure : Singleton<ServerInterface_Secure>
                     case "ID": record.id = value; break;
                     case "Nickname": record.nickname = value; break;
                     case "Coin": record.coin = ToInt(value); break;
-                    case "Cash": record.cash = ToInt(value); break;
                     case "MaxStage": record.maxStage = ToInt(value); break;
                     case "StageProgress": record.stageProgress = value; break;
                     case "ItemLevel": record.itemLevel = value; break;
@@ -337,7 +331,6 @@ public class ServerInterface_Secure : Singleton<ServerInterface_Secure>
             sb.Append("ID=").Append(r.id);
             sb.Append("\tNickname=").Append(r.nickname);
             sb.Append("\tCoin=").Append(r.coin.ToString(CultureInfo.InvariantCulture));
-            sb.Append("\tCash=").Append(r.cash.ToString(CultureInfo.InvariantCulture));
             sb.Append("\tMaxStage=").Append(r.maxStage.ToString(CultureInfo.InvariantCulture));
             sb.Append("\tStageProgress=").Append(r.stageProgress);
             sb.Append("\tItemLevel=").Append(r.itemLevel);

@@ -89,12 +89,6 @@ namespace UnityEngine
         }
 
         // ---- frames ----
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Round(seconds * 60.0);
-            for (int i = 0; i < frames; i++) Frame();
-        }
-
         public static void Frame()
         {
             if (inFrame) return;
