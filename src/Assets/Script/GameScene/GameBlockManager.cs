@@ -1415,6 +1415,7 @@ public class GameBlockManager : Singleton<GameBlockManager>
 	
 	public Block BlockRemove(Block A, Block B)
 	{
+		if(A.Equals(Block.NONE)) return Block.NONE;
 		Block temp;
 		string strA = A.ToString();
 		string strB = B.ToString();
@@ -1443,6 +1444,7 @@ public class GameBlockManager : Singleton<GameBlockManager>
 			sb.Append(list[i].ToString());
 		}
 		
+		if(sb.Length == 0) return Block.NONE;
 		temp = (Block)System.Enum.Parse(typeof(Block), sb.ToString());
 		return temp;
 	}
