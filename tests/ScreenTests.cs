@@ -1,5 +1,6 @@
 // The item, store, setting and rank screens (issue 7), played from the lobby with the player's commands.
 using System;
+using System.Globalization;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -86,15 +87,22 @@ public class ScreenTests
     [Theory]
     [InlineData("00:00:00:00:00:00:10:00:00:00:00:00", 7, "Appears: 7.5%\nClears 12 blocks")]
     [InlineData("01:00:00:00:00:00:00:00:00:00:00:00", 1, "Appears: 0%\nClears 0 blocks")]
-    public void LibraShowsItsDestroyCountAtTheTopAndLocked(string itemLevel, int maxStage, string text)
+    [InlineData("00:00:00:00:00:00:10:00:00:00:00:00", 7, "Appears: 7,5%\nClears 12 blocks", "de-DE")]
+    public void LibraShowsItsDestroyCountAtTheTopAndLocked(string itemLevel, int maxStage, string text, string culture = null)
     {
-        using (var g = new Game(beforeBoot: Returning(0, itemLevel, maxStage)))
+        CultureInfo before = CultureInfo.CurrentCulture;
+        if (culture != null) CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
         {
-            g.ToIntro().Do("click LobbyManager.GoToMyItem", "wait 2", "click MyItemManager.SelectUpgradeItem 6");
-            MyItemManager items = g.Find<MyItemManager>();
-            Assert.True(items.upgradePopup.activeSelf);
-            Assert.Equal(text, items.upgradeItemLevelExplainText.text);
+            using (var g = new Game(beforeBoot: Returning(0, itemLevel, maxStage)))
+            {
+                g.ToIntro().Do("click LobbyManager.GoToMyItem", "wait 2", "click MyItemManager.SelectUpgradeItem 6");
+                MyItemManager items = g.Find<MyItemManager>();
+                Assert.True(items.upgradePopup.activeSelf);
+                Assert.Equal(text, items.upgradeItemLevelExplainText.text);
+            }
         }
+        finally { CultureInfo.CurrentCulture = before; }
     }
 
     [Fact]

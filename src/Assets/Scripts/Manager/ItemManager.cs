@@ -2107,7 +2107,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_gameBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_gameBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _gameBlockManager.blocks[i, y, z];
 					if(_gameBlockManager != null &&
 						_gameBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2115,7 +2115,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_gameBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_gameBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _gameBlockManager.blocks[x, y, i];
 					if(_gameBlockManager != null &&
 						_gameBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2139,7 +2139,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_challengeBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_challengeBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _challengeBlockManager.blocks[i, y, z];
 					if(_challengeBlockManager != null &&
 						_challengeBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2147,7 +2147,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_challengeBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_challengeBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _challengeBlockManager.blocks[x, y, i];
 					if(_challengeBlockManager != null &&
 						_challengeBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2171,7 +2171,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_suddenDeathBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_suddenDeathBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _suddenDeathBlockManager.blocks[i, y, z];
 					if(_suddenDeathBlockManager != null &&
 						_suddenDeathBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2179,7 +2179,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_suddenDeathBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_suddenDeathBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _suddenDeathBlockManager.blocks[x, y, i];
 					if(_suddenDeathBlockManager != null &&
 						_suddenDeathBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2203,7 +2203,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_doubleStepBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_doubleStepBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _doubleStepBlockManager.blocks[i, y, z];
 					if(_doubleStepBlockManager != null &&
 						_doubleStepBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2211,7 +2211,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_doubleStepBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_doubleStepBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _doubleStepBlockManager.blocks[x, y, i];
 					if(_doubleStepBlockManager != null &&
 						_doubleStepBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2235,7 +2235,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_noMercyBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_noMercyBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _noMercyBlockManager.blocks[i, y, z];
 					if(_noMercyBlockManager != null &&
 						_noMercyBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2243,7 +2243,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_noMercyBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_noMercyBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _noMercyBlockManager.blocks[x, y, i];
 					if(_noMercyBlockManager != null &&
 						_noMercyBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2266,7 +2266,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_offBeatBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_offBeatBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _offBeatBlockManager.blocks[i, y, z];
 					if(_offBeatBlockManager != null &&
 						_offBeatBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2274,7 +2274,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_offBeatBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_offBeatBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _offBeatBlockManager.blocks[x, y, i];
 					if(_offBeatBlockManager != null &&
 						_offBeatBlockManager.workBlockLists.Contains(tempBlock) &&
@@ -2297,7 +2297,7 @@ public class ItemManager : Singleton<ItemManager> {
 
 			int random = Random.Range(0, 2);
 			if(random == 0) {
-				for(int i = 0; i < (int)_vsBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_vsBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _vsBlockManager.blocks[user][i, y, z];
 					if(_vsBlockManager != null &&
 						_vsBlockManager.workBlockLists[user].Contains(tempBlock) &&
@@ -2305,7 +2305,7 @@ public class ItemManager : Singleton<ItemManager> {
 						target.Add(tempBlock);}
 				}
 			} else {
-				for(int i = 0; i < (int)_vsBlockManager._gridLayerSize; i ++) {
+				for(int i = 0; i < (int)_vsBlockManager._gridSize; i ++) {
 					BlockComponents tempBlock = _vsBlockManager.blocks[user][x, y, i];
 					if(_vsBlockManager != null &&
 						_vsBlockManager.workBlockLists[user].Contains(tempBlock) &&
@@ -2399,7 +2399,7 @@ public class ItemManager : Singleton<ItemManager> {
 	void LoadFloatLevels(XmlNode itemNode, string path, ObscuredFloat[] levels) {
 		XmlNodeList nodes = itemNode.SelectNodes(path);
 		for(int i = 0; i < nodes.Count; i++) {
-			levels[i] = float.Parse(nodes[i].InnerText);
+			levels[i] = float.Parse(nodes[i].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }
