@@ -1,5 +1,6 @@
 // The start (issue 5): boot, splash, log in, the lobby and its menu, the nickname, and progress across runs.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -45,6 +46,24 @@ public class StartTests
         using Game offline = new Game(server: server.Url, offline: true);
         offline.Do("wait 4");
         Assert.Equal("02_Lobby", offline.Scene);
+    }
+
+    [Fact]
+    public void SplashGoesToLobbyOnAVersionFileThatIsNoXmlOrOnTheSameVersionOnACommaLocale()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            foreach (string body in new[] { "<html>Service Unavailable", null })
+            {
+                using VersionServer server = new VersionServer("1.0", body);
+                using Game g = new Game(server: server.Url);
+                g.Do("wait 4");
+                Assert.Equal("02_Lobby", g.Scene);
+            }
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -220,13 +239,13 @@ public class StartTests
         finally { Directory.Delete(folder, true); }
     }
 
-    /// <summary>Serves Version.xml with a PlayStoreVersion on 127.0.0.1 at a free port.</summary>
+    /// <summary>Serves Version.xml with a PlayStoreVersion (or the body given) on 127.0.0.1 at a free port.</summary>
     sealed class VersionServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Url;
 
-        public VersionServer(string version)
+        public VersionServer(string version, string body = null)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -234,7 +253,7 @@ public class StartTests
             probe.Stop();
             listener.Prefixes.Add(Url);
             listener.Start();
-            byte[] body = Encoding.UTF8.GetBytes("<Patch><Version PlayStoreVersion=\"" + version + "\"/></Patch>");
+            byte[] bytes = Encoding.UTF8.GetBytes(body ?? "<Patch><Version PlayStoreVersion=\"" + version + "\"/></Patch>");
             Task.Run(() =>
             {
                 while (listener.IsListening)
@@ -243,7 +262,7 @@ public class StartTests
                     {
                         HttpListenerContext c = listener.GetContext();
                         c.Response.StatusCode = c.Request.Url.AbsolutePath == "/Version.xml" ? 200 : 404;
-                        c.Response.OutputStream.Write(body, 0, body.Length);
+                        c.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         c.Response.Close();
                     }
                     catch (Exception) { return; }

@@ -61,11 +61,10 @@ public class Splash : MonoBehaviour {
         {
             ObscuredFloat serverVersion = 1f;
 
-            versionXml.LoadXml(w.text.Trim());
-
             try
             {
-                serverVersion = Convert.ToSingle(versionXml.SelectSingleNode("Patch/Version").Attributes.GetNamedItem("PlayStoreVersion").Value);
+                versionXml.LoadXml(w.text.Trim());
+                serverVersion = Convert.ToSingle(versionXml.SelectSingleNode("Patch/Version").Attributes.GetNamedItem("PlayStoreVersion").Value, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch { }
 
