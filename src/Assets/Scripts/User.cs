@@ -583,7 +583,7 @@ public class User : Singleton<User> {
 		double delta = (DateTime.UtcNow.AddHours(NextRandom(gen, 0, 10000)) - end).TotalSeconds;
 
 		//Uniqueid = number1 + number2 + number3 + number4
-		string uniqueID = string.Format("{0:X}", Convert.ToInt32(seconds)) + string.Format("{0:X}", Convert.ToInt32(Time.time * 1000000)) + string.Format("{0:X}", NextRandom(gen, 0, 1000000000)) + string.Format("{0:X}", Convert.ToInt32(delta));
+		string uniqueID = string.Format("{0:X}", Convert.ToInt32(seconds)) + string.Format("{0:X}", Convert.ToInt64(Time.time * 1000000)) + string.Format("{0:X}", NextRandom(gen, 0, 1000000000)) + string.Format("{0:X}", Convert.ToInt32(delta));
 
 		Debug.Log("Generated Unique ID: " + uniqueID);
 		return uniqueID;
