@@ -134,7 +134,7 @@ public class SuddenDeathBlockManager : Singleton<SuddenDeathBlockManager>
                 temp.selected = false;
                 temp.blockTransform.name = temp.name;
                 obstacleBlockIndexList.Add(temp.blockIndex);
-                blocks[Mathf.RoundToInt(localPos.x + 2), Mathf.RoundToInt(localPos.y), Mathf.RoundToInt(localPos.z + 2)] = temp;
+                blocks[Mathf.RoundToInt(localPos.x + _gridCenter), Mathf.RoundToInt(localPos.y), Mathf.RoundToInt(localPos.z + _gridCenter)] = temp;
             }
         }
 
@@ -383,7 +383,7 @@ public class SuddenDeathBlockManager : Singleton<SuddenDeathBlockManager>
                 {
                     _itemManager.Scorpius(tempBlock.name, 0);
                 }
-                if (restBlockLists.Count == 0 && workBlockLists.Count == _totalBlockNum && _suddenDeathManager.feverMode == false)
+                if (restBlockLists.Count == 0 && workBlockLists.Count == _totalBlockNum - obstacleBlockIndexList.Count && _suddenDeathManager.feverMode == false)
                 {
                     _suddenDeathManager.GameOver();
                 }
