@@ -202,7 +202,7 @@ public class DontStopBlockManager : Singleton<DontStopBlockManager> {
 
 				obstacleBlockIndexList.Add (blockComponents.blockIndex);
 
-				blocks [Mathf.RoundToInt(pos.x + 2), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + 2)] = blockComponents;
+				blocks [Mathf.RoundToInt(pos.x + _gridCenter), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + _gridCenter)] = blockComponents;
 			}
 		}
 
