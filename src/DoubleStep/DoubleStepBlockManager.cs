@@ -117,7 +117,7 @@ public class DoubleStepBlockManager : Singleton<DoubleStepBlockManager>
                 tempBlockComponents.selected = false;
                 tempBlockComponents.blockTransform.name = tempBlockComponents.name;
                 obstacleBlockIndexList.Add(tempBlockComponents.blockIndex);
-                blocks[Mathf.RoundToInt(tempPos.x + 2), Mathf.RoundToInt(tempPos.y), Mathf.RoundToInt(tempPos.z + 2)] = tempBlockComponents;
+                blocks[Mathf.RoundToInt(tempPos.x + _gridCenter), Mathf.RoundToInt(tempPos.y), Mathf.RoundToInt(tempPos.z + _gridCenter)] = tempBlockComponents;
             }
         }
 
