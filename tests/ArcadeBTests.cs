@@ -92,8 +92,18 @@ public class ArcadeBTests
             g.Do("click DontStopManager.MyItem");
             Assert.Equal("StageDontStop", g.Scene);
             Result(g, "DontStopScore", 6, 10, () => m.resultCoinText.text);
+
+            // an ad on the result, then one in the store (seed 2: both are Vungle's): the store's pays 500 only
+            UnityEngine.Random.InitState(2);
+            g.Do("click DontStopManager.ViewAds");
+            int coins = ObscuredPrefs.GetInt("Coin");
             g.Do("click DontStopManager.MyItem", "wait 1.5");
             Assert.True(g.Printed("scene 09_MyItem"));
+            g.Do("wait 1", "click MyItemManager.GoToGetCoin", "wait 2", "click StoreManager.Purchase 0");
+            UnityEngine.Random.InitState(2);
+            g.Do("click StoreManager.PurchaseYes");
+            Assert.Equal(2, g.Lines.Count(l => l == "ad shown: vungle"));
+            Assert.Equal(coins + 500, ObscuredPrefs.GetInt("Coin"));
         }
     }
 

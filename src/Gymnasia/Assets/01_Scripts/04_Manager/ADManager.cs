@@ -118,7 +118,11 @@ public class ADManager : Singleton<ADManager>
         if (Vungle.isAdvertAvailable())
         {
             if (Result != null)
-                Vungle.onAdFinishedEvent += Result;
+            {
+                Action<AdFinishedEventArgs> handler = null;
+                handler = e => { Vungle.onAdFinishedEvent -= handler; Result(e); };
+                Vungle.onAdFinishedEvent += handler;
+            }
             else
                 Vungle.onAdFinishedEvent += VungleHandleResult;
 
