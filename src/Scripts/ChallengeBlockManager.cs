@@ -183,7 +183,7 @@ public class ChallengeBlockManager : Singleton<ChallengeBlockManager>
                 tempBlockComponents.blockTransform.name = tempBlockComponents.name;
 
                 obstacleBlockIndexList.Add(tempBlockComponents.blockIndex);
-                blocks[Mathf.RoundToInt(blockLocalPosition.x + 2), Mathf.RoundToInt(blockLocalPosition.y), Mathf.RoundToInt(blockLocalPosition.z + 2)] = tempBlockComponents;
+                blocks[Mathf.RoundToInt(blockLocalPosition.x + _gridCenter), Mathf.RoundToInt(blockLocalPosition.y), Mathf.RoundToInt(blockLocalPosition.z + _gridCenter)] = tempBlockComponents;
             }
         }
 
