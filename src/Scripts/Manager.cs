@@ -137,6 +137,10 @@ public class Manager: Singleton<Manager>
             {
                 time = (24 - System.DateTime.Now.Hour) + 10;
             }
+            else
+            {
+                time -= System.DateTime.Now.Hour;
+            }
 
             if (time > 0)
                 NotificationAndroid.Instance.SimpleNotificationSchedule(1, "ZBM", Singleton<StringManager>.Instance.stringList["PushMessage"][(int)Singleton<AppInfomation>.Instance.countryIndex], time, 0, 0);
@@ -179,6 +183,10 @@ public class Manager: Singleton<Manager>
         {
             time = (24 - System.DateTime.Now.Hour) + 10;
         }
+        else
+        {
+            time -= System.DateTime.Now.Hour;
+        }
 
         if (time > 0)
             NotificationAndroid.Instance.SimpleNotificationSchedule(1, "ZBM", Singleton<StringManager>.Instance.stringList["PushMessage"][(int)Singleton<AppInfomation>.Instance.countryIndex], time, 0, 0);
@@ -192,6 +200,10 @@ public class Manager: Singleton<Manager>
         {
             if (System.DateTime.Now.Hour <= 21)
                 time2 = (24 - System.DateTime.Now.Hour) + 10;
+        }
+        else
+        {
+            time2 -= System.DateTime.Now.Hour;
         }
 
         if (Mathf.Abs(time2 - time) > 2)
