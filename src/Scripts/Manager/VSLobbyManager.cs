@@ -116,7 +116,7 @@ public class VSLobbyManager : Singleton<VSLobbyManager>
             {
                 if (touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved)
                 {
-                    if (touch.position.y <= Screen.height * 0.5f)
+                    if (touch.position.y <= Screen.height * 0.5f && _manager.GetPointerOverUIObjectName(touch.position) != null)
                     {
                         if (_manager.GetPointerOverUIObjectName(touch.position).Contains("Item"))
                         {
@@ -149,7 +149,7 @@ public class VSLobbyManager : Singleton<VSLobbyManager>
             {
                 if (touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved)
                 {
-                    if (touch.position.y > Screen.height * 0.5f)
+                    if (touch.position.y > Screen.height * 0.5f && _manager.GetPointerOverUIObjectName(touch.position) != null)
                     {
                         if (_manager.GetPointerOverUIObjectName(touch.position).Contains("Item"))
                         {
@@ -180,7 +180,7 @@ public class VSLobbyManager : Singleton<VSLobbyManager>
             // 손가락 떼기
             if (touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended)
             {
-                if (itemExplain[0] || itemExplain[1])
+                if (clickedIndex[0] != -1 || clickedIndex[1] != -1)
                 {
                     if (clickedIndex[0] != -1 && touch.fingerId == clickedIndex[0])
                     {
