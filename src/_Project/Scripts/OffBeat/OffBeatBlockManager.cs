@@ -137,7 +137,7 @@ public class OffBeatBlockManager : Singleton<OffBeatBlockManager>
                 temp.blockTransform.name = temp.name;
 
                 obstacleBlockIndexList.Add(temp.blockIndex);
-                blocks[Mathf.RoundToInt(pos.x + 2), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + 2)] = temp;
+                blocks[Mathf.RoundToInt(pos.x + _gridCenter), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + _gridCenter)] = temp;
             }
         }
 
