@@ -127,7 +127,7 @@ public class NoMercyBlockManager : Singleton<NoMercyBlockManager> {
                 tempComp.selected = false;
                 tempComp.blockTransform.name = tempComp.name;
                 obstacleBlockIndexList.Add(tempComp.blockIndex);
-                blocks[Mathf.RoundToInt(tempPos.x + 2f), Mathf.RoundToInt(tempPos.y), Mathf.RoundToInt(tempPos.z + 2f)] = tempComp;
+                blocks[Mathf.RoundToInt(tempPos.x + _gridCenter), Mathf.RoundToInt(tempPos.y), Mathf.RoundToInt(tempPos.z + _gridCenter)] = tempComp;
             }
         }
 

@@ -184,7 +184,7 @@ public class TutorialBlockManager : Singleton<TutorialBlockManager>
 
                 obstacleBlockIndexList.Add(tempBlock.blockIndex);
 
-                blocks[Mathf.RoundToInt(pos.x + 2), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + 2)] = tempBlock;
+                blocks[Mathf.RoundToInt(pos.x + _gridCenter), Mathf.RoundToInt(pos.y), Mathf.RoundToInt(pos.z + _gridCenter)] = tempBlock;
             }
         }
 
