@@ -1977,6 +1977,7 @@ public class DontStopBlockManager : Singleton<DontStopBlockManager> {
 
 	public Block BlockRemove(Block A, Block B)
 	{
+		if (A.Equals(Block.NONE)) return Block.NONE;
 		Block tempBlock;
 
 		string tempA = A.ToString();
@@ -2013,6 +2014,7 @@ public class DontStopBlockManager : Singleton<DontStopBlockManager> {
 			tempString.Append(tempBlockList[i].ToString());
 		}
 
+		if (tempString.Length == 0) return Block.NONE;
 		tempBlock = (Block)System.Enum.Parse(typeof(Block), tempString.ToString());
 
 		return tempBlock;

@@ -1488,6 +1488,7 @@ public class DoubleStepBlockManager : Singleton<DoubleStepBlockManager>
 
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block tempBlock;
         string calc_A = A.ToString();
         string calc_B = B.ToString();
@@ -1521,6 +1522,7 @@ public class DoubleStepBlockManager : Singleton<DoubleStepBlockManager>
             sb.Append(tempList[i].ToString());
         }
 
+        if (sb.Length == 0) return Block.NONE;
         tempBlock = (Block)Enum.Parse(typeof(Block), sb.ToString());
 
         return tempBlock;

@@ -1863,6 +1863,7 @@ public class ChallengeBlockManager : Singleton<ChallengeBlockManager>
     // Block 해제
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block tempBlock;
         string tempStringA = A.ToString();
         string tempStringB = B.ToString();
@@ -1892,6 +1893,7 @@ public class ChallengeBlockManager : Singleton<ChallengeBlockManager>
         {
             tempString.Append(tempListContainChar[i].ToString());
         }
+        if (tempString.Length == 0) return Block.NONE;
         tempBlock = (Block)Enum.Parse(typeof(Block), tempString.ToString());
         return tempBlock;
     }

@@ -1319,6 +1319,7 @@ public class NoMercyBlockManager : Singleton<NoMercyBlockManager> {
     }
 
     public Block BlockRemove(Block A, Block B) {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block C;
         string a = A.ToString();
         string b = B.ToString();
@@ -1340,6 +1341,7 @@ public class NoMercyBlockManager : Singleton<NoMercyBlockManager> {
         for (int i = 0; i < tempBlock.Count; i++) {
             temp.Append(tempBlock[i].ToString());
         }
+        if (temp.Length == 0) return Block.NONE;
         C = (Block)System.Enum.Parse(typeof(Block), temp.ToString());
         return C;
     }

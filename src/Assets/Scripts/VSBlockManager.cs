@@ -1728,6 +1728,7 @@ public class VSBlockManager : Singleton<VSBlockManager>
     }
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block temp;
         var stringA = A.ToString();
         var stringB = B.ToString();
@@ -1754,6 +1755,7 @@ public class VSBlockManager : Singleton<VSBlockManager>
         {
             sb.Append(list[i].ToString());
         }
+        if (sb.Length == 0) return Block.NONE;
         temp = (Block)Enum.Parse(typeof(Block), sb.ToString());
         return temp;
     }

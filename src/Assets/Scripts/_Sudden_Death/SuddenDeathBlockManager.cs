@@ -1609,6 +1609,7 @@ public class SuddenDeathBlockManager : Singleton<SuddenDeathBlockManager>
 
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block result;
         string firstColor = A.ToString();
         string secondColor = B.ToString();
@@ -1632,6 +1633,7 @@ public class SuddenDeathBlockManager : Singleton<SuddenDeathBlockManager>
         {
             sb.Append(tempList[i].ToString());
         }
+        if (sb.Length == 0) return Block.NONE;
         result = (Block)Enum.Parse(typeof(Block), sb.ToString());
 
         return result;

@@ -1721,6 +1721,7 @@ public class OffBeatBlockManager : Singleton<OffBeatBlockManager>
 
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         // YR - R = Y
         Block result;
 
@@ -1755,6 +1756,7 @@ public class OffBeatBlockManager : Singleton<OffBeatBlockManager>
             newString.Append(blockA[i].ToString());
         }
 
+        if (newString.Length == 0) return Block.NONE;
         result = (Block)System.Enum.Parse(typeof(Block), newString.ToString());
 
         return result;

@@ -1651,6 +1651,7 @@ public class TutorialBlockManager : Singleton<TutorialBlockManager>
     }
     public Block BlockRemove(Block A, Block B)
     {
+        if (A.Equals(Block.NONE)) return Block.NONE;
         Block returnBlock;
         string stringA = A.ToString();
         string stringB = B.ToString();
@@ -1685,6 +1686,7 @@ public class TutorialBlockManager : Singleton<TutorialBlockManager>
             combinationBuilder.Append(combination[i].ToString());
         }
 
+        if (combinationBuilder.Length == 0) return Block.NONE;
         returnBlock = (Block)System.Enum.Parse(typeof(Block), combinationBuilder.ToString());
         return returnBlock;
     }
