@@ -1,4 +1,4 @@
-// The arcade (issue 8, part A): the arcade select, the six mode lobbies, and NoMercy, SuddenDeath and DoubleStep
+// The arcade: the arcade select, the six mode lobbies, and NoMercy, SuddenDeath and DoubleStep
 // played from their lobby to their result.
 using System;
 using System.Globalization;

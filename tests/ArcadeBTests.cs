@@ -1,4 +1,4 @@
-// The arcade modes on the beat notes (issue 8, part B; issue 3): OffBeat, DontStop and Challenge, each played from
+// The arcade modes on the beat notes: OffBeat, DontStop and Challenge, each played from
 // its lobby to its result with the player's commands.
 using System;
 using System.Globalization;

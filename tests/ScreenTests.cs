@@ -1,4 +1,4 @@
-// The item, store, setting and rank screens (issue 7), played from the lobby with the player's commands.
+// The item, store, setting and rank screens, played from the lobby with the player's commands.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The zodiac stages and the tutorial (issue 6): stage select, stage lobby, "Stage01".."Stage12" and "Tutorial",
+// The zodiac stages and the tutorial: stage select, stage lobby, "Stage01".."Stage12" and "Tutorial",
 // played with the player's commands (taps found as the `objects` command finds blocks).
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The start (issue 5): boot, splash, log in, the lobby and its menu, the nickname, and progress across runs.
+// The start: boot, splash, log in, the lobby and its menu, the nickname, and progress across runs.
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,4 @@
-// The two-player VS mode (issue 4): the VS lobby and "StageVS", both boards on one screen.
+// The two-player VS mode: the VS lobby and "StageVS", both boards on one screen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
